@@ -1,0 +1,65 @@
+using Common;
+using Plugin.InAppBilling.Abstractions;
+using Plugin.KeyChain.Abstractions;
+using Prism;
+using Prism.DryIoc;
+using Prism.Ioc;
+using Prism.Navigation;
+using System;
+using System.Collections.Generic;
+using ObtaRen.Utils;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace IxreTix
+{
+    [XamlFilePath("App.xaml")]
+    public partial class App : PrismApplication
+    {
+        public static IInAppBilling InAppBilling;
+        public static IKeyChain KeyChain;
+
+        public static string AppSpecification { get; set; }
+
+        public static int BuildNumber = 11;
+        public static string Version = "0.9.11";
+
+        public IContainerProvider IocContainer => Container;
+        public INavigationService Navigation => NavigationService;
+
+        public App() : this(null) { }
+        public App(IPlatformInitializer initializer) : base(initializer) { }
+
+        /// <summary>
+        /// async void: the caller does not wait for the awaited navigation.
+        /// </summary>
+        protected override async void OnInitialized()
+        {
+            InitializeComponent();
+
+            if (Device.RuntimePlatform == Device.Android)
+            {
+                // Runs before start-up initialisation and navigation, so both happen after the
+                // Android product id is set.
+                IocContainer.Resolve<IInAppPurchaseService>().ChangeToAndroidId();
+                Logger.Info("Changed product id for Android");
+            }
+
+            // Services initialization, method can be used after services registering
+            IocContainer.Resolve<StartAppInitializer>().PerformInitialization();
+
+            // Navigation
+            await NavigationService.NavigateAsync("MainPage");
+
+            var stationCache = IocContainer.Resolve<IStationsCache>();
+            // The handler is attached only after navigation to MainPage has completed.
+            stationCache.OnLoadedStations = (seconds) =>
+            {
+                // Nothing is logged while AnalyticsService is null; seconds are sent with two
+                // decimals, e.g. 3.456 becomes "3.46".
+                Logger.AnalyticsService?.LogEvent("measured_fetching_time",
+                    new Dictionary<string, string> { ["value"] = $"{seconds:F2}" });
+            };
+        }
+    }
+}

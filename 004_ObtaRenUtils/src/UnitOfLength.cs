@@ -1,0 +1,27 @@
+namespace ObtaRen.Utils
+{
+	/// <summary>
+	/// Converts from statute miles; the factor is the unit count per mile.
+	/// </summary>
+	public class UnitOfLength
+	{
+		public static UnitOfLength Kilometers = new UnitOfLength (1.609344);
+		/// <summary>
+		/// One statute mile is about 0.8684 nautical miles.
+		/// </summary>
+		public static UnitOfLength NauticalMiles = new UnitOfLength (0.8684);
+		public static UnitOfLength Miles = new UnitOfLength (1.0);
+
+		readonly double _fromMilesFactor;
+
+		UnitOfLength (double fromMilesFactor)
+		{
+			_fromMilesFactor = fromMilesFactor;
+		}
+
+		public double ConvertFromMiles (double input)
+		{
+			return (input * _fromMilesFactor);
+		}
+	}
+}
