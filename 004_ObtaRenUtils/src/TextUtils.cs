@@ -5,7 +5,7 @@ namespace ObtaRen.Utils
 {
     public static class TextUtils
     {
-        public static string RemoveDiacritics(string text)
+        public static string RemoveDiacritics(this string text)
         {
             // FormD splits accented letters into a base letter plus combining marks, which the
             // loop then drops.
