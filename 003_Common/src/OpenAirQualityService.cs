@@ -20,6 +20,14 @@ namespace Common
         private const string AppApiUrl = "https://app-api.example/daily-air-quality/action";
         private const string TempFileUrl = "https://stations-storage.example/temp.dat";
 
+        // The setting IXRETIX_SERVER (an origin such as http://127.0.0.1:5080), when set, replaces
+        // the scheme and host of each address above, keeping its path.
+        private static string FromSetting(string url)
+        {
+            var server = Environment.GetEnvironmentVariable("IXRETIX_SERVER");
+            return string.IsNullOrWhiteSpace(server) ? url : server.TrimEnd('/') + new Uri(url).AbsolutePath;
+        }
+
         /// <summary>
         /// One client is shared by every call in this instance so connections are reused; its
         /// timeout and headers apply to all requests.
@@ -111,7 +119,7 @@ namespace Common
         {
             try
             {
-                var response = await httpClient.GetStreamAsync(TempFileUrl);
+                var response = await httpClient.GetStreamAsync(FromSetting(TempFileUrl));
 
                 // The station list is a protobuf stream. Deserializing runs off the calling thread
                 // because the list may be large.
@@ -233,7 +241,7 @@ namespace Common
         {
             try
             {
-                var url = $"{ApiUrl}{path}?limit={limit}";
+                var url = $"{FromSetting(ApiUrl)}{path}?limit={limit}";
                 if (additionalParams != "")
                     url += "&" + additionalParams;
 
@@ -273,7 +281,7 @@ namespace Common
             try
             {
                 var content = new StringContent(JsonConvert.SerializeObject(request));
-                var response = await httpClient.PostAsync(AppApiUrl, content);
+                var response = await httpClient.PostAsync(FromSetting(AppApiUrl), content);
                 var responseString = await response.Content.ReadAsStringAsync();
                 var parsed = JsonConvert.DeserializeObject<ResponseDto>(responseString);
 
