@@ -8,12 +8,13 @@ using Prism.Navigation;
 using System;
 using System.Collections.Generic;
 using ObtaRen.Utils;
+using IxreTix.Utils;
+using IxreTix.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace IxreTix
 {
-    [XamlFilePath("App.xaml")]
     public partial class App : PrismApplication
     {
         public static IInAppBilling InAppBilling;
@@ -29,6 +30,32 @@ namespace IxreTix
 
         public App() : this(null) { }
         public App(IPlatformInitializer initializer) : base(initializer) { }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<IFileSystem, FileSystem>();
+            containerRegistry.RegisterSingleton<ISettingsService, SettingsService>();
+            containerRegistry.RegisterSingleton<ISmogService, OpenAirQualityService>();
+            containerRegistry.RegisterSingleton<IStationsCache, StationsCache>();
+            containerRegistry.Register<INotificationUtils, NotificationUtils>();
+            containerRegistry.RegisterInstance(InAppBilling);
+            containerRegistry.RegisterInstance(KeyChain);
+            containerRegistry.RegisterSingleton<IInAppBillingVerifyPurchase, ReceiptVerifier>();
+            containerRegistry.RegisterSingleton<IInAppPurchaseService, InAppPurchaseService>();
+
+            containerRegistry.RegisterForNavigation<MainPage>();
+            containerRegistry.RegisterForNavigation<WhatsNewPage>();
+            containerRegistry.RegisterForNavigation<SubscriptionPage>();
+            containerRegistry.RegisterForNavigation<AirQualityPage>();
+            containerRegistry.RegisterForNavigation<NotificationSettingsPage>();
+            containerRegistry.RegisterForNavigation<StationsPage>();
+            containerRegistry.RegisterForNavigation<InfoPage>();
+            containerRegistry.RegisterForNavigation<StationsMapPage>();
+            containerRegistry.RegisterForNavigation<RankingPage>();
+            containerRegistry.RegisterForNavigation<AirQualityNormsInfoPage>();
+            containerRegistry.RegisterForNavigation<AirQualityIndexesInfoPage>();
+            containerRegistry.RegisterForNavigation<ThirdPartyLibrariesPage>();
+        }
 
         /// <summary>
         /// async void: the caller does not wait for the awaited navigation.

@@ -3,6 +3,7 @@ using Prism.DryIoc;
 using Prism.Ioc;
 using Xamarin.Forms;
 using IxreTix.Models;
+using Common.AirQuality;
 using DryIoc;
 using ObtaRen.Utils;
 

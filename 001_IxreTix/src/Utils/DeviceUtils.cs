@@ -10,7 +10,7 @@ namespace IxreTix.Utils
 		public static float SafeAreaTopInset { get; set; }
 		public static float SafeAreaBottomInset { get; set; }
 
-		public static void UpdateHeaderForX(View visualElement)
+		public static void UpdateHeaderForX(this View visualElement)
 		{
 			// Only the top margin grows by 13 units, and every call adds it again.
 			if (!IsIphoneX) return;
@@ -20,7 +20,7 @@ namespace IxreTix.Utils
 			visualElement.Margin = margin;
 		}
 
-		public static void UpdateHeaderForAndroid(View navigationBar)
+		public static void UpdateHeaderForAndroid(this View navigationBar)
 		{
 			// Each call lowers the top margin by another 15 units, so call it once per view.
 			if (Device.RuntimePlatform != Device.Android) return;

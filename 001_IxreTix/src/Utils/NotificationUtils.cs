@@ -151,7 +151,7 @@ namespace IxreTix.Utils
             // only when nothing is saved yet.
             return settingsService.GetSetting("NotificationSettings", new NotificationSettings() 
             {
-                AlertType = AlertType.Custom,
+                AlertType = AlertType.ThreeTimesADay,
                 AirQualityTreshold = 2,
                 FirstAlert = DateTime.Today.AddHours(7),
                 SecondAlert = DateTime.Today.AddHours(16)
@@ -173,8 +173,8 @@ namespace IxreTix.Utils
 
         private bool ValidateSettings(NotificationSettings settings) 
         {
-            // Only the Custom alert type uses alert times, so the other types skip the checks.
-            if (settings.AlertType != AlertType.Custom) 
+            // Only the ThreeTimesADay alert type uses alert times, so the other types skip the checks.
+            if (settings.AlertType != AlertType.ThreeTimesADay) 
             {
                 return true;
             }

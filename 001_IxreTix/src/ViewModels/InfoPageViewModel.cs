@@ -365,7 +365,7 @@ namespace IxreTix.ViewModels
 
             // The label shows the purchase state each time the page is entered, overriding the
             // not-bought text set in the constructor.
-            var purchased = inAppPurchaseService.IsPurchased(InAppProductId.DailyAirQuality);
+            var purchased = inAppPurchaseService.IsPurchased(InAppProductId.PremiumPackage);
             PurchaseLabel = purchased ? Strings.BoughtDesc : Strings.NotBoughtDesc;
 
             // Each stored value is loaded before its tracking flag is set, so loading does not
@@ -568,7 +568,7 @@ namespace IxreTix.ViewModels
             // The one-second delay runs before the restore call, while the indicator is already
             // shown.
             await Task.Delay(1000);
-            var restored = await inAppPurchaseService.RestorePurchase(InAppProductId.DailyAirQuality);
+            var restored = await inAppPurchaseService.RestorePurchase(InAppProductId.PremiumPackage);
             // The label is updated before the indicator is hidden, and the alert is awaited only
             // after that, so the page shows the result behind the alert.
             PurchaseLabel = restored ? Strings.BoughtDesc : Strings.NotBoughtDesc;

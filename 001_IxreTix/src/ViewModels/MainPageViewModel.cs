@@ -522,7 +522,7 @@ namespace IxreTix.ViewModels
 		{
 			var wasEnabled = settingsService.GetSetting("EnabledNotifications", false) ||
 			                 settingsService.GetSetting("TempData", false) ||
-			                 inAppPurchaseService.IsPurchased(InAppProductId.SubscriptionId);
+			                 inAppPurchaseService.IsPurchased(InAppProductId.PremiumPackage);
 
 			Logger.Info($"Checking subscription (was enabled = {wasEnabled})...");
 
@@ -832,11 +832,11 @@ namespace IxreTix.ViewModels
 		{
 			try
 			{
-				if (inAppPurchaseService.IsPurchased(InAppProductId.SubscriptionId))
+				if (inAppPurchaseService.IsPurchased(InAppProductId.PremiumPackage))
 					return true;
 
 				progressService.ShowIndicator(Strings.Loading, true);
-				var price = await inAppPurchaseService.GetPrice(InAppProductId.SubscriptionId);
+				var price = await inAppPurchaseService.GetPrice(InAppProductId.PremiumPackage);
 				progressService.HideIndicator();
 
 				Logger.Info("Detected not purchased " + feature);

@@ -30,7 +30,7 @@ namespace IxreTix.ViewModels
         {
             this.progressService = progressService;
             BackCommand = new SafeDelegateCommand(OnBack);
-            ThreeTimesAlertCommand = new DelegateCommand(() => SetAlertType(AlertType.ThreeTimes));
+            ThreeTimesAlertCommand = new DelegateCommand(() => SetAlertType(AlertType.ThreeTimesADay));
             AdHocAlertCommand = new DelegateCommand(() => SetAlertType(AlertType.AdHoc));
             AdHocExtendedAlertCommand = new DelegateCommand(() => SetAlertType(AlertType.AdHocExtended));
             NotificationSettings = new NotificationSettings();
@@ -274,7 +274,7 @@ namespace IxreTix.ViewModels
             NotificationSettings.AlertType = alertType;
             IsAdHocAlert = alertType == AlertType.AdHoc;
             IsAdHocExtendedAlert = alertType == AlertType.AdHocExtended;
-            IsThreeTimesAlert = alertType == AlertType.ThreeTimes;
+            IsThreeTimesAlert = alertType == AlertType.ThreeTimesADay;
         }
     }
 }

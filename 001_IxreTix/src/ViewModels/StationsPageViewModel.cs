@@ -195,7 +195,7 @@ namespace IxreTix.ViewModels
                 await Task.Delay(500);
 
             StationsLoaded = false;
-            progressService.ShowIndicatorWithDelay(Strings.Loading);
+            progressService.ShowIndicatorWithDelay(Strings.Loading, 300);
 
             await PreloadStations();
 
@@ -333,21 +333,21 @@ namespace IxreTix.ViewModels
         }
 
         /// <summary>
-        /// Results arrive through onResultFound; the indicator callbacks bracket each search.
+        /// Results arrive through setStations; the indicator callbacks bracket each search.
         /// </summary>
         private async void SetFilter()
         {
             await stationsCache.Search(FilterPhrase,
-                onPreSearch: () =>
+                showProgress: () =>
                 {
-                    progressService.ShowIndicatorWithDelay(Strings.Loading);
+                    progressService.ShowIndicatorWithDelay(Strings.Loading, 300);
                 },
-                onFinished: () =>
+                hideProgress: () =>
                 {
                     progressService.CancelShowIndicator();
                     progressService.HideIndicator();
                 },
-                onResultFound: (stations) =>
+                setStations: (stations) =>
                 {
                     Stations = stations;
                     Logger.Info($"Displayed {stations.SelectMany(x => x).Count()} search results");

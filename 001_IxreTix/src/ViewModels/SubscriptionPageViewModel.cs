@@ -116,7 +116,7 @@ namespace IxreTix.ViewModels
             // long.
             await Task.Delay(1000);
 
-            var result = await inAppPurchaseService.RestorePurchase(InAppProductId.Smog);
+            var result = await inAppPurchaseService.RestorePurchase(InAppProductId.PremiumPackage);
 
             progressService.HideIndicator();
 
@@ -149,7 +149,7 @@ namespace IxreTix.ViewModels
             {
                 // An already owned product skips the store flow and is treated as a restore, with
                 // the restore wording in the alert.
-                if (inAppPurchaseService.IsPurchased(InAppProductId.Smog))
+                if (inAppPurchaseService.IsPurchased(InAppProductId.PremiumPackage))
                 {
                     progressService.HideIndicator();
                     Activated = true;
@@ -173,7 +173,7 @@ namespace IxreTix.ViewModels
             {
                 // Catches faults from the ownership check and from the success steps; BuyPremium
                 // catches its own exceptions.
-                Logger.Error("Purchase check failed", ex, showToUser: true);
+                Logger.Error("Purchase check failed", ex, recordToCrashlytics: true);
             }
             finally
             {
@@ -190,7 +190,7 @@ namespace IxreTix.ViewModels
         {
             try
             {
-                var result = await inAppPurchaseService.PurchaseProduct(InAppProductId.Smog);
+                var result = await inAppPurchaseService.PurchaseProduct(InAppProductId.PremiumPackage);
                 // A null result or a state that is not a purchase counts as not purchased, so the
                 // restore retries follow.
                 var purchased = result?.State.IsPurchased() == true;
@@ -230,7 +230,7 @@ namespace IxreTix.ViewModels
                 {
                     // A single restore attempt here, unlike the three spaced retries TryRestore
                     // makes after a non-purchased result.
-                    if (await inAppPurchaseService.RestorePurchase(InAppProductId.Smog))
+                    if (await inAppPurchaseService.RestorePurchase(InAppProductId.PremiumPackage))
                     {
                         Logger.Info("Purchase - Restored");
                         analyticsService.LogEvent("purchase_restored_after_fail");
@@ -246,7 +246,7 @@ namespace IxreTix.ViewModels
             }
             catch (Exception ex)
             {
-                Logger.Error("Purchase failed", ex, showToUser: true);
+                Logger.Error("Purchase failed", ex, recordToCrashlytics: true);
                 await Alerts.ShowError(string.Format(Resources.Strings.PurchaseFailedFormat, ex.Message));
             }
 
@@ -261,7 +261,7 @@ namespace IxreTix.ViewModels
         {
             if (retries == 0) return false;
 
-            if (!await inAppPurchaseService.RestorePurchase(InAppProductId.Smog))
+            if (!await inAppPurchaseService.RestorePurchase(InAppProductId.PremiumPackage))
             {
                 // 4 - retries numbers the attempts 1..3, which only holds for the default of 3.
                 Logger.Info($"Purchase failed. Restoring no. {4 - retries} failed");

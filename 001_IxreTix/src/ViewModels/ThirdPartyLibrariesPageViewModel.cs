@@ -55,7 +55,7 @@ namespace IxreTix.ViewModels
             }
             catch (Exception ex)
             {
-                Logger.Error("Could not get acknowledgements", ex, showToUser: true);
+                Logger.Error("Could not get acknowledgements", ex, recordToCrashlytics: true);
                 // Hard-coded fallback text that is not taken from the localized strings.
                 return "Could not load";
             }

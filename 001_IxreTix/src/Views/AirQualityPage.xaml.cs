@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace IxreTix.Views
 {
-    [XamlFilePath("Views/AirQualityPage.xaml")]
     public partial class AirQualityPage : ContentPage
     {
         public AirQualityPage()

@@ -38,7 +38,8 @@ namespace ObtaRen.Utils
             // completion before the rate prompt, so the two dialogs never open at the same time.
             await Task.Delay(6000);
             await CheckVersion();
-            ShowRateAppIfNeeded();
+            if (!ShowWhatsNewIfNeeded())
+                ShowRateAppIfNeeded();
 
             Logger.Info("Initialization finished");
         }

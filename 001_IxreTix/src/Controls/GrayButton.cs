@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace IxreTix.Controls
+{
+    // Button the platform renderer greys out when disabled, unless HasDisabledStyle is false.
+    public class GrayButton : Button
+    {
+        public static readonly BindableProperty HasDisabledStyleProperty = BindableProperty.Create(nameof(HasDisabledStyle), typeof(bool), typeof(GrayButton), true);
+
+        public bool HasDisabledStyle { get => (bool) GetValue(HasDisabledStyleProperty); set => SetValue(HasDisabledStyleProperty, value); }
+    }
+}

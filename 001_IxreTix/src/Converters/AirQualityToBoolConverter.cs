@@ -1,0 +1,17 @@
+using System;
+using System.Globalization;
+using Common.Models;
+using IxreTix.Models;
+using Xamarin.Forms;
+
+namespace IxreTix.Converters
+{
+    // Station -> whether its level on the chosen index is known.
+    public class AirQualityToBoolConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => (value as IAirQuality)?.CurrentAirQualityIndex() >= 0;
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+}

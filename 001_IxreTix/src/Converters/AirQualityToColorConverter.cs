@@ -1,0 +1,18 @@
+using System;
+using System.Globalization;
+using Common.Models;
+using IxreTix.Helpers;
+using IxreTix.Models;
+using Xamarin.Forms;
+
+namespace IxreTix.Converters
+{
+    // Station -> colour of its level on the chosen index.
+    public class AirQualityToColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            => ColorHelper.ColorForAirQuality((value as IAirQuality)?.CurrentAirQualityIndex());
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+    }
+}

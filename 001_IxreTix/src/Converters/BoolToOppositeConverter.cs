@@ -1,0 +1,13 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace IxreTix.Converters
+{
+    public class BoolToOppositeConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => !(value is true);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => !(value is true);
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using Common.Models;
+
+namespace IxreTix.Extensions
+{
+    public static class DateTimeExtensions
+    {
+        public static TimeDto ToTimeDto(this DateTime? date)
+        {
+            return date == null ? null : new TimeDto { Hour = date.Value.Hour, Minute = date.Value.Minute };
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Linq;
+using Common.Models;
+using IxreTix.Helpers;
+using IxreTix.Resources;
+
+namespace IxreTix.Models
+{
+    // The level of the index chosen in the settings (0 EU, 1 IxreTix); -1 or null is no data.
+    public static class AirQualityExtensions
+    {
+        public static int? CurrentAirQualityIndex(this IAirQuality airQuality)
+        {
+            var index = ColorHelper.settingsService.GetSetting(SettingsKey.AirQualityIndexKey, AirQualityIndex.EU);
+            return airQuality?.AirQualityIndexes?.ElementAtOrDefault((int) index);
+        }
+
+        public static string CurrentAirQuality(this IAirQuality airQuality)
+        {
+            var names = new[] { Strings.VeryGood, Strings.Good, Strings.Moderate, Strings.Unhealthy, Strings.VeryUnhealthy, Strings.Hazardous };
+            var index = airQuality.CurrentAirQualityIndex();
+            return (index >= 0 && index < names.Length ? names[index.Value] : Strings.NoData).ToLower();
+        }
+    }
+}
