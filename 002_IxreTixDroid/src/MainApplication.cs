@@ -17,7 +17,7 @@ using Xamarin.Forms;
 namespace IxreTix.Droid
 {
     [Application(Debuggable = false)]
-    public class MainApplication : Application,
+    public class MainApplication : Android.App.Application,
         Android.App.Application.IActivityLifecycleCallbacks
     {
         public MainApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer)

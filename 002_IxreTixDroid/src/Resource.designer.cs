@@ -3,7 +3,323 @@
 namespace IxreTix.Droid
 {
 public partial class Resource {
+    public partial class Drawable {
+        
+        // aapt resource value: 0x7f020000
+        public const int acceptable = 2130837504;
+        
+        // aapt resource value: 0x7f020001
+        public const int bad = 2130837505;
+        
+        // aapt resource value: 0x7f020002
+        public const int darkgrey = 2130837506;
+        
+        // aapt resource value: 0x7f020003
+        public const int darkRed = 2130837507;
+        
+        // aapt resource value: 0x7f020004
+        public const int good = 2130837508;
+        
+        // aapt resource value: 0x7f020005
+        public const int green = 2130837509;
+        
+        // aapt resource value: 0x7f020006
+        public const int lightblue = 2130837510;
+        
+        // aapt resource value: 0x7f020007
+        public const int moderate = 2130837511;
+        
+        // aapt resource value: 0x7f020008
+        public const int orange = 2130837512;
+        
+        // aapt resource value: 0x7f020009
+        public const int red = 2130837513;
+        
+        // aapt resource value: 0x7f02000a
+        public const int round_error_24 = 2130837514;
+        
+        // aapt resource value: 0x7f02000b
+        public const int round_error_24_black = 2130837515;
+        
+        // aapt resource value: 0x7f02000c
+        public const int satisfactory = 2130837516;
+        
+        // aapt resource value: 0x7f02000d
+        public const int sufficient = 2130837517;
+        
+        // aapt resource value: 0x7f02000e
+        public const int unknown = 2130837518;
+        
+        // aapt resource value: 0x7f02000f
+        public const int yellow = 2130837519;
+        
+        static Drawable() {
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        private Drawable() {
+        }
+    }
+    
+    public partial class Id {
+        
+        // aapt resource value: 0x7f070000
+        public const int AQVal = 2131165184;
+        
+        // aapt resource value: 0x7f070002
+        public const int Address = 2131165186;
+        
+        // aapt resource value: 0x7f070001
+        public const int City = 2131165185;
+        
+        // aapt resource value: 0x7f070004
+        public const int Sensors = 2131165188;
+        
+        // aapt resource value: 0x7f070003
+        public const int Time = 2131165187;
+        
+        // aapt resource value: 0x7f070010
+        public const int WidgetLarge = 2131165200;
+        
+        // aapt resource value: 0x7f070013
+        public const int WidgetLargeAirQuality = 2131165203;
+        
+        // aapt resource value: 0x7f070012
+        public const int WidgetLargeCity = 2131165202;
+        
+        // aapt resource value: 0x7f070016
+        public const int WidgetLargeError = 2131165206;
+        
+        // aapt resource value: 0x7f070015
+        public const int WidgetLargeHour = 2131165205;
+        
+        // aapt resource value: 0x7f070014
+        public const int WidgetLargeList = 2131165204;
+        
+        // aapt resource value: 0x7f070017
+        public const int WidgetLargeMessage = 2131165207;
+        
+        // aapt resource value: 0x7f070011
+        public const int WidgetLargeOriginalViewGroup = 2131165201;
+        
+        // aapt resource value: 0x7f07000e
+        public const int WidgetName = 2131165198;
+        
+        // aapt resource value: 0x7f07001c
+        public const int WidgetSmallAddress = 2131165212;
+        
+        // aapt resource value: 0x7f07001d
+        public const int WidgetSmallAirQuality = 2131165213;
+        
+        // aapt resource value: 0x7f07001b
+        public const int WidgetSmallCity = 2131165211;
+        
+        // aapt resource value: 0x7f070021
+        public const int WidgetSmallCityError = 2131165217;
+        
+        // aapt resource value: 0x7f07001f
+        public const int WidgetSmallError = 2131165215;
+        
+        // aapt resource value: 0x7f07001e
+        public const int WidgetSmallGas = 2131165214;
+        
+        // aapt resource value: 0x7f070023
+        public const int WidgetSmallHour = 2131165219;
+        
+        // aapt resource value: 0x7f070019
+        public const int WidgetSmallIcon = 2131165209;
+        
+        // aapt resource value: 0x7f070020
+        public const int WidgetSmallIconError = 2131165216;
+        
+        // aapt resource value: 0x7f070018
+        public const int WidgetSmallLayout = 2131165208;
+        
+        // aapt resource value: 0x7f070022
+        public const int WidgetSmallMessage = 2131165218;
+        
+        // aapt resource value: 0x7f07001a
+        public const int WidgetSmallOriginalViewGroup = 2131165210;
+        
+        // aapt resource value: 0x7f07000f
+        public const int WidgetValue = 2131165199;
+        
+        // aapt resource value: 0x7f070009
+        public const int aqIndex = 2131165193;
+        
+        // aapt resource value: 0x7f070024
+        public const int background = 2131165220;
+        
+        // aapt resource value: 0x7f070006
+        public const int dataLayout = 2131165190;
+        
+        // aapt resource value: 0x7f07000b
+        public const int date = 2131165195;
+        
+        // aapt resource value: 0x7f07000c
+        public const int errorLayout = 2131165196;
+        
+        // aapt resource value: 0x7f07000d
+        public const int errorText = 2131165197;
+        
+        // aapt resource value: 0x7f070005
+        public const int largeWidgetRootLayout = 2131165189;
+        
+        // aapt resource value: 0x7f07000a
+        public const int mainLayout = 2131165194;
+        
+        // aapt resource value: 0x7f070025
+        public const int name = 2131165221;
+        
+        // aapt resource value: 0x7f070008
+        public const int stationName = 2131165192;
+        
+        // aapt resource value: 0x7f070007
+        public const int stationNameLayout = 2131165191;
+        
+        // aapt resource value: 0x7f070026
+        public const int value = 2131165222;
+        
+        static Id() {
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        private Id() {
+        }
+    }
+    
+    public partial class Layout {
+        
+        // aapt resource value: 0x7f030000
+        public const int CustomMapInfo = 2130903040;
+        
+        // aapt resource value: 0x7f030001
+        public const int DarkLargeWidget = 2130903041;
+        
+        // aapt resource value: 0x7f030002
+        public const int LargeAppwidget = 2130903042;
+        
+        // aapt resource value: 0x7f030003
+        public const int LargeWidgetListRow = 2130903043;
+        
+        // aapt resource value: 0x7f030004
+        public const int LargeWidgetSpace = 2130903044;
+        
+        // aapt resource value: 0x7f030005
+        public const int OldLargeWidget = 2130903045;
+        
+        // aapt resource value: 0x7f030006
+        public const int SmallWidget = 2130903046;
+        
+        // aapt resource value: 0x7f030007
+        public const int WidgetItemLarge = 2130903047;
+        
+        // aapt resource value: 0x7f030008
+        public const int WidgetItemLargeSpace = 2130903048;
+        
+        static Layout() {
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        private Layout() {
+        }
+    }
+    
+    public partial class Style {
+        
+        // aapt resource value: 0x7f060001
+        public const int AlertDialog = 2131099649;
+        
+        // aapt resource value: 0x7f060000
+        public const int GrayPickerTextAppearanceTheme = 2131099648;
+        
+        static Style() {
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+        
+        private Style() {
+        }
+    }
+    
     public partial class Styleable {
+        
+        public static int[] ActionBar;
+        public static int[] ActionBarLayout;
+        public static int[] ActionMenuItemView;
+        public static int[] ActionMenuView;
+        public static int[] ActionMode;
+        public static int[] ActivityChooserView;
+        public static int[] AlertDialog;
+        public static int[] AnimatedStateListDrawableCompat;
+        public static int[] AnimatedStateListDrawableItem;
+        public static int[] AnimatedStateListDrawableTransition;
+        public static int[] AppBarLayout;
+        public static int[] AppBarLayoutStates;
+        public static int[] AppBarLayout_Layout;
+        public static int[] AppCompatImageView;
+        public static int[] AppCompatSeekBar;
+        public static int[] AppCompatTextHelper;
+        public static int[] AppCompatTextView;
+        public static int[] AppCompatTheme;
+        public static int[] BottomAppBar;
+        public static int[] BottomNavigationView;
+        public static int[] BottomSheetBehavior_Layout;
+        public static int[] ButtonBarLayout;
+        public static int[] CardView;
+        public static int[] Chip;
+        public static int[] ChipGroup;
+        public static int[] CollapsingToolbarLayout;
+        public static int[] CollapsingToolbarLayout_Layout;
+        public static int[] ColorStateListItem;
+        public static int[] CompoundButton;
+        public static int[] CoordinatorLayout;
+        public static int[] CoordinatorLayout_Layout;
+        public static int[] DesignTheme;
+        public static int[] DrawerArrowToggle;
+        public static int[] FloatingActionButton;
+        public static int[] FloatingActionButton_Behavior_Layout;
+        public static int[] FlowLayout;
+        public static int[] FontFamily;
+        public static int[] FontFamilyFont;
+        public static int[] ForegroundLinearLayout;
+        public static int[] GradientColor;
+        public static int[] GradientColorItem;
+        public static int[] LinearLayoutCompat;
+        public static int[] LinearLayoutCompat_Layout;
+        public static int[] ListPopupWindow;
+        public static int[] LoadingImageView;
+        public static int[] MapAttrs;
+        public static int[] MaterialButton;
+        public static int[] MaterialCardView;
+        public static int[] MaterialComponentsTheme;
+        public static int[] MenuGroup;
+        public static int[] MenuItem;
+        public static int[] MenuView;
+        public static int[] NavigationView;
+        public static int[] PopupWindow;
+        public static int[] PopupWindowBackgroundState;
+        public static int[] ProgressWheel;
+        public static int[] RecycleListView;
+        public static int[] RecyclerView;
+        public static int[] ScrimInsetsFrameLayout;
+        public static int[] ScrollingViewBehavior_Layout;
+        public static int[] SearchView;
+        public static int[] SignInButton;
+        public static int[] Snackbar;
+        public static int[] SnackbarLayout;
+        public static int[] Spinner;
+        public static int[] StateListDrawable;
+        public static int[] StateListDrawableItem;
+        public static int[] SwitchCompat;
+        public static int[] TabItem;
+        public static int[] TabLayout;
+        public static int[] TextAppearance;
+        public static int[] TextInputLayout;
+        public static int[] ThemeEnforcement;
+        public static int[] Toolbar;
+        public static int[] View;
+        public static int[] ViewBackgroundHelper;
+        public static int[] ViewStubCompat;
         
         static Styleable() {
             ActionBar = new int[] {

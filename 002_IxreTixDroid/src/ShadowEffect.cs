@@ -1,6 +1,8 @@
 using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("IxreTix")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(IxreTix.Droid.ShadowEffect), "ShadowEffect")]
 namespace IxreTix.Droid
 {
     /// <summary>

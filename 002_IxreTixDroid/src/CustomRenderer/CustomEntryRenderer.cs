@@ -3,6 +3,7 @@ using Android.Text;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Entry), typeof(IxreTix.Droid.CustomRenderer.CustomEntryRenderer))]
 namespace IxreTix.Droid.CustomRenderer
 {
     public class CustomEntryRenderer : EntryRenderer

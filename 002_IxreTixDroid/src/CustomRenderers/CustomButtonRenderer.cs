@@ -5,7 +5,7 @@ using IxreTix.Droid.CustomRenderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportRenderer(typeof(Button), typeof(CustomButtonRenderer))]
+[assembly: ExportRenderer(typeof(GrayButton), typeof(CustomButtonRenderer))]
 namespace IxreTix.Droid.CustomRenderers
 {
     /// <summary>
@@ -41,7 +41,7 @@ namespace IxreTix.Droid.CustomRenderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            if (e.PropertyName == IsEnabledProperty.PropertyName)
+            if (e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
             {
                 // A null result from a non-GrayButton compares unequal to false, so plain buttons
                 // are always dimmed when disabled.

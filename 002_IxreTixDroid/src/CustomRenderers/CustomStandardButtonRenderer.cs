@@ -39,7 +39,7 @@ namespace IxreTix.Droid.CustomRenderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            if (e.PropertyName == IsEnabledProperty.PropertyName)
+            if (e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
             {
                 // Reapplies the element's own text color, because a change to IsEnabled can change
                 // the native color.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Android.Graphics;
-using Android.Helpers;
 using Android.OS;
 using IxreTix.Droid;
 using IxreTix.Business;
@@ -109,7 +108,7 @@ namespace IxreTix.Droid.CustomRenderers
             }
         }
 
-        Rectangle AdjustForThickness(Rect rect)
+        Rectangle AdjustForThickness(Android.Graphics.Rect rect)
         {
             var x = rect.Left + Element.Padding.Left + DpToPx(Element.BarWidth);
             var y = rect.Top + Element.Padding.Top + DpToPx(Element.BarWidth);

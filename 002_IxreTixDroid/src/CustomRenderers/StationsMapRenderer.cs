@@ -19,6 +19,7 @@ using Plugin.Permissions.Abstractions;
 using Plugin.Permissions;
 using ObtaRen.Utils;
 
+[assembly: ExportRenderer(typeof(StationsMap), typeof(IxreTix.Droid.CustomRenderers.StationsMapRenderer))]
 namespace IxreTix.Droid.CustomRenderers
 {
     /// <summary>
