@@ -216,7 +216,7 @@ namespace Android.Widget
             var layout = AndroidSystem.Layout(LayoutId);
             var set = order.ToDictionary(id => AndroidSystem.ResourceName("Id", id), id => views[id].GetValueOrDefault("visibility"));
             string Id(XElement e) => ((string)e.Attribute(android + "id"))?.Split('/').Last();
-            bool Gone(string name) => name != null && (set.GetValueOrDefault(name) ?? ((string)layout?.DescendantsAndSelf().FirstOrDefault(e => Id(e) == name)?.Attribute(android + "visibility"))?.ToLowerInvariant()) == "gone";
+            bool Gone(string name) => name != null && (set.GetValueOrDefault(name) ?? (string)layout?.DescendantsAndSelf().FirstOrDefault(e => Id(e) == name)?.Attribute(android + "visibility"))?.ToLowerInvariant() == "gone";
             bool Hidden(string name) => Gone(name) || layout?.DescendantsAndSelf().FirstOrDefault(e => Id(e) == name)?.Ancestors().Any(e => Gone(Id(e))) == true;
             foreach (var id in order)
             {

@@ -5,7 +5,8 @@ using Android.Gms.Maps.Model;
 namespace IxreTix.Droid.MapClusterer
 {
     /// <summary>
-    /// Bounding-box helpers of the clustering quad tree; boxes are in degrees, edges inclusive.
+    /// Bounding-box helpers of the clustering quad tree; boxes are in degrees and hold their min
+    /// edges but not their max edges, so a point on a line between grid cells is in one cell only.
     /// </summary>
     public static class Utils
     {
@@ -16,8 +17,8 @@ namespace IxreTix.Droid.MapClusterer
 
         public static bool FBBoundingBoxContainsCoordinate(BoundingBox box, LatLng coordinate)
         {
-            return box.minLatitude <= coordinate.Latitude && coordinate.Latitude <= box.maxLatitude
-                && box.minLongitude <= coordinate.Longitude && coordinate.Longitude <= box.maxLongitude;
+            return box.minLatitude <= coordinate.Latitude && coordinate.Latitude < box.maxLatitude
+                && box.minLongitude <= coordinate.Longitude && coordinate.Longitude < box.maxLongitude;
         }
 
         public static bool FBBoundingBoxIntersectsBoundingBox(BoundingBox box1, BoundingBox box2)
