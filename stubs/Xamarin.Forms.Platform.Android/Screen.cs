@@ -38,9 +38,11 @@ namespace Xamarin.Forms.Platform.Android
             return string.Join(Environment.NewLine, lines);
         });
 
-        // Taps the button, cell or tappable view showing the text (the whole text first, else a part).
+        // Presses the open alert's or dialog's button, else taps the button, cell or tappable view showing the text (the whole text first, else a part).
         public static void Tap(string text) => AndroidSystem.Run(() =>
         {
+            if (Pressed(text))
+                return;
             var items = Items(Platform.Current.VisiblePage).ToList();
             var item = items.FirstOrDefault(i => i.Text == text || i.Text == $"[{text}]").Element
                        ?? items.FirstOrDefault(i => i.Text?.Contains(text) == true).Element
@@ -79,19 +81,36 @@ namespace Xamarin.Forms.Platform.Android
         // Presses a button of the open dialog or alert.
         public static void Press(string button) => AndroidSystem.Run(() =>
         {
+            if (!Pressed(button))
+                throw new InvalidOperationException("No open alert or dialog has " + button);
+        });
+
+        static bool Pressed(string button)
+        {
             var dialog = AndroidSystem.Dialogs.LastOrDefault(d => d.Buttons.Contains(button, StringComparer.OrdinalIgnoreCase));
             if (dialog != null)
             {
                 dialog.Press(button);
-                return;
+                return true;
             }
             var alerts = Platform.Current.Alerts;
-            var alert = alerts.Last(a => a is AlertArguments args ? args.Accept == button || args.Cancel == button : SheetButtons((ActionSheetArguments)a).Contains(button));
+            var alert = alerts.LastOrDefault(a => a is AlertArguments args ? args.Accept == button || args.Cancel == button : SheetButtons((ActionSheetArguments)a).Contains(button));
+            if (alert == null)
+                return false;
             alerts.Remove(alert);
             if (alert is AlertArguments alertArgs)
                 alertArgs.SetResult(button == alertArgs.Accept);
             else
                 ((ActionSheetArguments)alert).SetResult(button);
+            return true;
+        }
+
+        // Flips the switch beside the text.
+        public static void Flip(string text) => AndroidSystem.Run(() =>
+        {
+            var label = Items(Platform.Current.VisiblePage).First(i => i.Text?.Contains(text) == true).Element;
+            var toggle = ((IElementController)label.Parent).LogicalChildren.OfType<Switch>().First();
+            toggle.IsToggled = !toggle.IsToggled;
         });
 
         // Types into the entry or search bar that has the placeholder (or shows the text).
