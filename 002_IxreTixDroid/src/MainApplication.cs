@@ -23,6 +23,7 @@ namespace IxreTix.Droid
         public MainApplication(IntPtr handle, JniHandleOwnership transer) : base(handle, transer)
         {
             App.Version = "0.9.11";
+            App.AppSpecification = $"Version {App.Version}, Android API {(int)Build.VERSION.SdkInt}";
         }
 
         public override void OnCreate()

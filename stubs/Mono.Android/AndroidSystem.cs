@@ -166,6 +166,15 @@ namespace Android.Host
             Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
             Application.Context = Application;
             Application.OnCreate();
+            // Play services issue the device's push token on the first start and hand it to the app's messaging service.
+            var messaging = applicationType.Assembly.GetTypes().FirstOrDefault(t => t.GetCustomAttributes(typeof(IntentFilterAttribute), false)
+                .Any(f => ((IntentFilterAttribute)f).Actions.Contains("com.google.firebase.MESSAGING_EVENT")));
+            if (messaging != null)
+                StartTimer(TimeSpan.FromSeconds(1), () =>
+                {
+                    messaging.GetMethod("OnNewToken").Invoke(Activator.CreateInstance(messaging), new object[] { PushToken });
+                    return false;
+                });
         });
 
         public static Activity Launch(Type activityType, Bundle savedInstanceState = null) => Run(() =>

@@ -1,6 +1,6 @@
 // Stand-in for the Plugin.Geolocator package (not served here): the device's GPS. The position is
-// read from the setting IXRETIX_GPS ("latitude,longitude", invariant culture); with none set the
-// GPS answers as a device whose location access is refused.
+// read from the setting IXRETIX_GPS ("latitude,longitude", invariant culture); with none set, or with
+// IXRETIX_LOCATION=denied, the GPS answers as a device whose location access is refused.
 using System;
 using System.Globalization;
 using System.Threading.Tasks;
@@ -57,7 +57,7 @@ namespace Plugin.Geolocator
         public Task<Position> GetPositionAsync(TimeSpan? timeout = null)
         {
             var setting = Environment.GetEnvironmentVariable("IXRETIX_GPS");
-            if (string.IsNullOrWhiteSpace(setting))
+            if (string.IsNullOrWhiteSpace(setting) || Environment.GetEnvironmentVariable("IXRETIX_LOCATION") == "denied")
                 throw new GeolocationException(GeolocationError.Unauthorized);
             var parts = setting.Split(',');
             return Task.FromResult(new Position(double.Parse(parts[0], CultureInfo.InvariantCulture), double.Parse(parts[1], CultureInfo.InvariantCulture)));

@@ -145,7 +145,9 @@ namespace Prism.Navigation
                 return false;
 
             // Popped first, so a page that goes further back on arrival (OnNavigatingTo) pops itself.
+            popping = true;
             await application.MainPage.Navigation.PopModalAsync(animated);
+            popping = false;
             current.SendDisappearing();
             var previous = CurrentPage(application);
             Invoke<INavigatingAware>(previous, viewModel => viewModel.OnNavigatingTo(parameters));
@@ -154,6 +156,19 @@ namespace Prism.Navigation
             Invoke<IDestructible>(current, viewModel => viewModel.Destroy());
             CurrentPage(application).SendAppearing();
             return true;
+        }
+
+        private static bool popping;
+
+        // The back button popped the page: it and the page shown again learn of it as from GoBackAsync.
+        internal static void OnModalPopped(Application application, Page popped)
+        {
+            if (popping)
+                return;
+            var parameters = new NavigationParameters { Mode = NavigationMode.Back };
+            Invoke<INavigatedAware>(popped, viewModel => viewModel.OnNavigatedFrom(parameters));
+            Invoke<INavigatedAware>(CurrentPage(application), viewModel => viewModel.OnNavigatedTo(parameters));
+            Invoke<IDestructible>(popped, viewModel => viewModel.Destroy());
         }
 
         private static async Task<bool> CanNavigateAsync(Page page, NavigationParameters parameters)

@@ -34,6 +34,7 @@ namespace Prism
             // A view model gets the navigation service of its own page.
             ViewModelLocator.Factory = (view, viewModelType) =>
                 container.Resolve(viewModelType, (typeof(INavigationService), new PageNavigationService(container, view as Page)));
+            ModalPopped += (sender, e) => PageNavigationService.OnModalPopped(this, e.Modal);
             initializer?.RegisterTypes(container);
             RegisterTypes(container);
             OnInitialized();

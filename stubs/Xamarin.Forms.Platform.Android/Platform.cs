@@ -124,7 +124,7 @@ namespace Xamarin.Forms.Platform.Android
 
         void Show(Page page)
         {
-            page.NavigationProxy.Inner = this;
+            application.NavigationProxy.Inner = this;
             page.DescendantAdded += OnDescendantAdded;
             page.DescendantRemoved += OnDescendantRemoved;
             Attach(page);

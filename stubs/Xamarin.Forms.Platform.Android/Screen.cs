@@ -165,6 +165,7 @@ namespace Xamarin.Forms.Platform.Android
             Label label => label.FormattedText?.ToString() ?? label.Text,
             Button button => $"[{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}",
             ImageButton image => $"[image {(image.Source as FileImageSource)?.File}]",
+            Image image => $"[image {(image.Source as FileImageSource)?.File}]",
             Entry entry => $"[entry {entry.Placeholder}: {entry.Text}]",
             SearchBar search => $"[search {search.Placeholder}: {search.Text}]",
             Switch toggle => $"[switch {(toggle.IsToggled ? "on" : "off")}]",
