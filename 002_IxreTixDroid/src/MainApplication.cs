@@ -99,6 +99,7 @@ namespace IxreTix.Droid
         {
             App.InAppBilling = new Plugin.InAppBilling.InAppBillingImplementation();
             App.KeyChain = new Plugin.KeyChain.KeyChainImplementation();
+            Logger.RecordException = ex => Crashlytics.Crashlytics.LogException(Java.Lang.Throwable.FromException(ex));
         }
 
         private void CurrentDomainUnhandledException(object sender,
