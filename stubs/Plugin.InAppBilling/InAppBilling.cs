@@ -1,6 +1,7 @@
 // Stand-in for the Plugin.InAppBilling package (not served here): the app store's billing. It
 // connects and lists the subscription with a price, but answers unpaid: no purchases, no receipt,
-// and a purchase that does not complete. Only a test's own call to RecordPurchase adds a purchase.
+// and a purchase that does not complete. Only a test's own call to RecordPurchase adds a purchase
+// (CancelPurchase ends it, as a lapsed subscription).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -84,6 +85,8 @@ namespace Plugin.InAppBilling
 
         public static void RecordPurchase(string productId) =>
             purchases[productId] = new InAppBillingPurchase { ProductId = productId, State = PurchaseState.Purchased, TransactionDateUtc = DateTime.UtcNow };
+
+        public static void CancelPurchase(string productId) => purchases.TryRemove(productId, out _);
 
         public Task<bool> ConnectAsync() => Task.FromResult(true);
 

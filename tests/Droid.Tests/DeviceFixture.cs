@@ -20,6 +20,8 @@ namespace Droid.Tests
 
         public DeviceFixture()
         {
+            // Test threads block while they wait for the screen; enough pool threads keep the app's timers on time.
+            ThreadPool.SetMinThreads(32, 32);
             // A fresh install: the app keeps its files in the documents folder of an empty home.
             var home = Directory.CreateTempSubdirectory("ixretix-droid").FullName;
             Directory.CreateDirectory(Path.Combine(home, "Documents"));

@@ -1,0 +1,140 @@
+// The app's pages reached from the main page as a user does: stations list and search, rankings, the
+// air-quality and info pages.
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Android.Content;
+using Android.Host;
+using Common.Models;
+using IxreTix.Models;
+using IxreTix.Resources;
+using ObtaRen.Utils;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Droid.Tests
+{
+    [Collection("Device")]
+    public class PagesTests
+    {
+        readonly DeviceFixture device;
+
+        public PagesTests(DeviceFixture device) => this.device = device;
+
+        // The visible page without the home screen's widgets.
+        internal static string Page() => Screen.Text().Split("[widget ")[0];
+
+        internal static void WaitForPage(string page, string text = "") =>
+            Assert.True(AndroidSystem.WaitFor(() => Page().StartsWith($"[page {page}]") && Page().Contains(text)), Screen.Text());
+
+        // Searches the stations list and chooses the street shown; the other one must be filtered out.
+        static void ChooseStation(string phrase, string street, string filteredOut)
+        {
+            DeviceFixture.Tap("[image search.png]");
+            WaitForPage("StationsPage", filteredOut);
+            Screen.Enter(Strings.StationName, phrase);
+            Assert.True(AndroidSystem.WaitFor(() => Page().Contains(street) && !Page().Contains(filteredOut)), Screen.Text());
+            DeviceFixture.Tap(street);
+        }
+
+        [Fact]
+        public void StationFoundBySearchIsShownOnTheMainPage()
+        {
+            try
+            {
+                // Diacritics are ignored; the other Berlin station (Karl-Marx-Allee) does not match.
+                ChooseStation("neukolln", "Karl-Marx-Straße", "Karl-Marx-Allee");
+                WaitForPage("MainPage", "Berlin Neukölln");
+            }
+            finally
+            {
+                ChooseStation("krakow", "al. Krasińskiego", "Berlin, DE");
+                WaitForPage("MainPage", "Kraków Krasińskiego");
+            }
+        }
+
+        // Ranked entries as "position title", your place first.
+        static string[] Ranked()
+        {
+            var lines = Page().Split('\n').Select(l => l.Trim()).ToList();
+            return lines.Skip(1).Select((l, i) => Regex.IsMatch(lines[i], @"^\d+\.$") ? $"{lines[i]} {l}" : null).Where(x => x != null).ToArray();
+        }
+
+        static void OpenRanking(string button)
+        {
+            DeviceFixture.Tap(button);
+            WaitForPage("RankingPage");
+            // Fewer than ten entries on the replacement server.
+            DeviceFixture.WaitForScreen(Strings.TemporaryNotEnoughData);
+            Screen.Press(Strings.Ok);
+        }
+
+        [Fact]
+        public void RankingsPlaceTheStationWorstFirstOrReversed()
+        {
+            OpenRanking(Strings.SmogRanking);
+            Assert.Contains(Strings.YourPlace, Page());
+            Assert.Equal(new[] { "1. Kraków, PL", "1. Kraków, PL", "2. Warszawa, PL", "3. Praha, CZ", "4. Berlin, DE" }, Ranked());
+            DeviceFixture.Tap("[image sortup]");
+            Assert.True(AndroidSystem.WaitFor(() => Ranked().SequenceEqual(new[] { "4. Kraków, PL", "1. Berlin, DE", "2. Praha, CZ", "3. Warszawa, PL", "4. Kraków, PL" })), Screen.Text());
+            DeviceFixture.Tap("[image sortdown]");
+            Assert.True(AndroidSystem.WaitFor(() => Ranked().FirstOrDefault() == "1. Kraków, PL"));
+            AndroidSystem.Back();
+
+            WaitForPage("MainPage");
+            OpenRanking(Strings.CountryRanking);
+            Assert.Contains(Strings.YourCountry, Page());
+            Assert.Equal(new[] { "1. PL", "1. PL", "2. CZ", "3. DE" }, Ranked());
+            AndroidSystem.Back();
+            WaitForPage("MainPage");
+        }
+
+        [Fact]
+        public void AirQualityPageLeadsToTheIndexAndNormPages()
+        {
+            var level = device.Resolve<ISettingsService>().GetSetting<StationAllData>("StationData").CurrentAirQuality();
+            DeviceFixture.Tap("[image info]");
+            WaitForPage("AirQualityPage", level);
+            Assert.DoesNotContain(Strings.NoIndexDesc, Page());
+
+            DeviceFixture.Tap(Strings.ReadAboutIndexes);
+            WaitForPage("AirQualityIndexesInfoPage", Strings.DailyAirQualityIndex);
+            AndroidSystem.Back();
+            WaitForPage("AirQualityPage");
+            DeviceFixture.Tap(Strings.ReadAboutNorms);
+            WaitForPage("AirQualityNormsInfoPage", Strings.InformationAboutReadings);
+            AndroidSystem.Back();
+            WaitForPage("AirQualityPage");
+            AndroidSystem.Back();
+            WaitForPage("MainPage");
+        }
+
+        [Fact]
+        public void InfoPageShowsVersionAndLicencesAndUploadsLogsForAnIssue()
+        {
+            DeviceFixture.Tap(Strings.ApplicationInformation);
+            // The manifest's versionName.
+            WaitForPage("InfoPage", $"{Strings.Version} - 0.9.11");
+            DeviceFixture.Tap(Strings.Licenses);
+            WaitForPage("ThirdPartyLibrariesPage", "Newtonsoft.Json - MIT License");
+            AndroidSystem.Back();
+
+            WaitForPage("InfoPage");
+            var started = AndroidSystem.Run(() => AndroidSystem.StartedIntents.Count);
+            DeviceFixture.Tap(Strings.ReportIssue);
+            DeviceFixture.WaitForScreen(Strings.WouldYouLikeToIncludeLogs);
+            Screen.Press(Strings.Attach);
+            Assert.True(AndroidSystem.WaitFor(() => AndroidSystem.StartedIntents.Count > started));
+
+            // The subject names the upload, which the server keeps under that id with the app's log.
+            var mail = (Intent)AndroidSystem.Run(() => AndroidSystem.StartedIntents.Last()).Extras.Get(Intent.ExtraIntent);
+            var id = Regex.Match((string)mail.Extras.Get(Intent.ExtraSubject), @"^\[(\d+)\.(\d+)\] ");
+            Assert.True(id.Success);
+            var uploaded = Directory.GetFiles(Path.Combine(Path.GetTempPath(), "IxreTixServer"), $"*_{id.Groups[1]}_{id.Groups[2]}");
+            var log = File.ReadAllText(device.Resolve<IFileSystem>().GetFullPath(Logger.LogsFilePath));
+            Assert.StartsWith(File.ReadAllText(Assert.Single(uploaded)), log);
+            AndroidSystem.Back();
+            WaitForPage("MainPage");
+        }
+    }
+}

@@ -1,0 +1,96 @@
+// Premium through the app: an unpaid subscription fails and leaves notifications off; once bought,
+// notifications register the device on the server and saved notification settings register it again.
+using System.Linq;
+using Android.Host;
+using Common.Models;
+using IxreTix;
+using IxreTix.Resources;
+using ObtaRen.Utils;
+using Plugin.InAppBilling;
+using Plugin.InAppBilling.Abstractions;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace Droid.Tests
+{
+    [Collection("Device")]
+    public class PremiumTests
+    {
+        const string ProductId = "pl.obtaren.dailyairquality.premium";
+        readonly ISettingsService settings;
+
+        public PremiumTests(DeviceFixture device) => settings = device.Resolve<ISettingsService>();
+
+        static bool NotificationsOn() => Screen.Find<Switch>().First().IsToggled;
+
+        [Fact]
+        public void UnpaidSubscriptionFailsAndNotificationsStayOff()
+        {
+            // A lapsed subscription, whatever an earlier test bought: no purchase in the store, none kept by the app.
+            InAppBillingImplementation.CancelPurchase(ProductId);
+            App.KeyChain.DeleteKey(nameof(InAppProductId.PremiumPackage));
+            var crashes = AndroidSystem.Run(() => AndroidSystem.Crashes.Count);
+
+            Screen.Flip(Strings.SmogNotifications);
+            PagesTests.WaitForPage("SubscriptionPage", string.Format(Strings.ThenPriceFormat, "$1.99"));
+            DeviceFixture.Tap(Strings.SubscribeNow);
+            DeviceFixture.WaitForScreen(string.Format(Strings.PurchaseFailedFormat, PurchaseError.PaymentNotAllowed));
+            Screen.Press(Strings.Ok);
+            // The store's refusal goes to the crash log.
+            Assert.Contains(AndroidSystem.Run(() => AndroidSystem.Crashes.Skip(crashes).ToList()), e => e.Message == nameof(PurchaseError.PaymentNotAllowed));
+
+            AndroidSystem.Back();
+            Assert.True(AndroidSystem.WaitFor(() => PagesTests.Page().StartsWith("[page MainPage]") && !NotificationsOn()), Screen.Text());
+            Assert.False(settings.GetSetting("EnabledNotifications", false));
+        }
+
+        // The switch keeps the new state only when the server took the (un)registration.
+        void SwitchNotifications(bool on)
+        {
+            Screen.Flip(Strings.SmogNotifications);
+            Assert.True(AndroidSystem.WaitFor(() => AndroidSystem.Hud == null && settings.GetSetting("EnabledNotifications", !on) == on), Screen.Text());
+            Assert.Equal(on, AndroidSystem.Run(NotificationsOn));
+            Assert.DoesNotContain(Strings.CouldNotChangeSettings, Screen.Text());
+        }
+
+        void SaveAlertType(string alertType)
+        {
+            DeviceFixture.Tap("[image settings.png]");
+            PagesTests.WaitForPage("NotificationSettingsPage", alertType);
+            DeviceFixture.Tap(alertType);
+            DeviceFixture.Tap(Strings.Save);
+            // The page closes only once the server has taken the registration with the new settings.
+            PagesTests.WaitForPage("MainPage");
+        }
+
+        [Fact]
+        public void BoughtNotificationsRegisterTheDeviceAndSavedSettingsRegisterItAgain()
+        {
+            InAppBillingImplementation.RecordPurchase(ProductId);
+            try
+            {
+                DeviceFixture.Tap(Strings.ApplicationInformation);
+                PagesTests.WaitForPage("InfoPage", Strings.RestorePurchases);
+                DeviceFixture.Tap(Strings.RestorePurchases);
+                DeviceFixture.WaitForScreen(Strings.YouCanActivatePurchases);
+                Screen.Press(Strings.Ok);
+                Assert.Contains(Strings.BoughtDesc, PagesTests.Page());
+                AndroidSystem.Back();
+                PagesTests.WaitForPage("MainPage");
+
+                SwitchNotifications(true);
+                SaveAlertType(Strings.AfterReachingThreshold);
+                Assert.Equal(AlertType.AdHoc, settings.GetSetting<NotificationSettings>("NotificationSettings").AlertType);
+                SaveAlertType(Strings.DailyAtSpecificTime);
+                Assert.Equal(AlertType.ThreeTimesADay, settings.GetSetting<NotificationSettings>("NotificationSettings").AlertType);
+                // The server unregisters only a device it holds.
+                SwitchNotifications(false);
+            }
+            finally
+            {
+                App.KeyChain.DeleteKey(nameof(InAppProductId.PremiumPackage));
+            }
+        }
+    }
+}
