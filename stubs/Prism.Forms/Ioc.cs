@@ -1,7 +1,6 @@
 // Stand-in for Prism.Forms (not served here): the container contracts (Prism.Ioc) and their generic
 // helpers; the container itself is Prism.DryIoc.Forms' DryIoc.Container.
 using System;
-using Prism.Mvvm;
 
 namespace Prism.Ioc
 {
@@ -34,20 +33,11 @@ namespace Prism.Ioc
         public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom =>
             registry.RegisterSingleton(typeof(TFrom), typeof(TTo));
 
-        public static IContainerRegistry RegisterSingleton<T>(this IContainerRegistry registry) =>
-            registry.RegisterSingleton(typeof(T), typeof(T));
-
         public static IContainerRegistry RegisterInstance<T>(this IContainerRegistry registry, T instance) =>
             registry.RegisterInstance(typeof(T), instance);
 
         /// <summary>Makes the page reachable by NavigateAsync under its type name, or the given name.</summary>
         public static IContainerRegistry RegisterForNavigation<TView>(this IContainerRegistry registry, string name = null) where TView : Xamarin.Forms.Page =>
             registry.Register(typeof(object), typeof(TView), name ?? typeof(TView).Name);
-
-        public static IContainerRegistry RegisterForNavigation<TView, TViewModel>(this IContainerRegistry registry, string name = null) where TView : Xamarin.Forms.Page
-        {
-            ViewModelLocator.ViewModelTypes[typeof(TView)] = typeof(TViewModel);
-            return registry.RegisterForNavigation<TView>(name);
-        }
     }
 }

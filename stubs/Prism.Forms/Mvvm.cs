@@ -39,8 +39,6 @@ namespace Prism.Mvvm
 
         /// <summary>Set by the application: creates a view model of the given type for the given view.</summary>
         internal static Func<BindableObject, Type, object> Factory;
-        /// <summary>View model types given at registration, taking the place of the naming convention.</summary>
-        internal static readonly Dictionary<Type, Type> ViewModelTypes = new Dictionary<Type, Type>();
 
         public static bool GetAutowireViewModel(BindableObject bindable) => (bool)bindable.GetValue(AutowireViewModelProperty);
 
@@ -52,8 +50,7 @@ namespace Prism.Mvvm
                 return;
 
             var viewType = bindable.GetType();
-            if (!ViewModelTypes.TryGetValue(viewType, out var viewModelType))
-                viewModelType = viewType.Assembly.GetType(viewType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
+            var viewModelType = viewType.Assembly.GetType(viewType.FullName.Replace(".Views.", ".ViewModels.") + "ViewModel");
 
             if (viewModelType != null)
                 bindable.BindingContext = Factory(bindable, viewModelType);
