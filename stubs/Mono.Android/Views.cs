@@ -59,6 +59,9 @@ namespace Android.Views
 
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
+        // The touch goes to the children drawn last first, then to the view itself.
+        public bool DispatchTouchEvent(MotionEvent e) => Children.AsEnumerable().Reverse().Any(c => c.DispatchTouchEvent(e)) || OnTouchEvent(e);
+
         protected virtual void OnDetachedFromWindow()
         {
         }

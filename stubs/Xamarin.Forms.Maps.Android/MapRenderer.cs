@@ -1,13 +1,18 @@
 // Stand-in for Xamarin.Forms.Maps.Android (not to be had here): the map renderer puts a Google map
 // (the Play services stand-in) behind a Forms Map, calls OnMapReady once the map is ready and
-// moves the camera to the region the Map is moved to.
+// moves the camera to the region the Map is moved to; the map view draws the markers and the open
+// info window as text, and takes taps and pinches.
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using Android.Content;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Graphics;
 using Android.Host;
+using Android.Views;
 using Xamarin.Forms.Platform.Android;
 
 namespace Xamarin.Forms.Maps.Android
@@ -20,22 +25,59 @@ namespace Xamarin.Forms.Maps.Android
 
         public GoogleMap Map { get; } = new GoogleMap();
 
-        // Untitled markers are drawn as dots, titled ones as their title, then the open info window.
+        const float WindowAbove = 100, Finger = 20;
+        readonly List<(Marker Marker, float X, float Y)> drawnMarkers = new List<(Marker, float, float)>();
+
+        // Titled markers (clusters) are drawn as their title, untitled ones (stations) as "pin lat,lon",
+        // then the open info window above its marker.
         protected override void OnDraw(Canvas canvas)
         {
             var bounds = Map.Projection.VisibleRegion.LatLngBounds;
             var paint = new Paint();
+            drawnMarkers.Clear();
             foreach (var marker in Map.Markers.ToList())
             {
                 var position = marker.Options.Position;
                 var x = (float)((position.Longitude - bounds.Southwest.Longitude) / (bounds.Northeast.Longitude - bounds.Southwest.Longitude) * canvas.Width);
                 var y = (float)((bounds.Northeast.Latitude - position.Latitude) / (bounds.Northeast.Latitude - bounds.Southwest.Latitude) * canvas.Height);
-                if (marker.Options.Title == null)
-                    canvas.DrawCircle(x, y, 10, paint);
-                else
-                    canvas.DrawText(marker.Options.Title, x, y, paint);
+                drawnMarkers.Add((marker, x, y));
+                canvas.DrawText(marker.Options.Title ?? string.Format(CultureInfo.InvariantCulture, "pin {0:0.00},{1:0.00}", position.Latitude, position.Longitude), x, y, paint);
             }
-            Map.InfoWindow?.Draw(canvas);
+            var window = drawnMarkers.FirstOrDefault(m => m.Marker == Map.InfoWindowMarker);
+            if (Map.InfoWindow == null || window.Marker == null)
+                return;
+            canvas.Save();
+            canvas.Translate(window.X, window.Y - WindowAbove);
+            Map.InfoWindow.Draw(canvas);
+            canvas.Restore();
+        }
+
+        // A tap on the open info window clicks it; one on a marker opens the marker's info window;
+        // one elsewhere closes it.
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action != MotionEventActions.Up)
+                return true;
+            var window = drawnMarkers.FirstOrDefault(m => m.Marker == Map.InfoWindowMarker);
+            var tapped = drawnMarkers.FirstOrDefault(m => Math.Abs(m.X - e.GetX()) < Finger && Math.Abs(m.Y - e.GetY()) < Finger);
+            if (Map.InfoWindow != null && window.Marker != null && Math.Abs(window.X - e.GetX()) < Finger && Math.Abs(window.Y - WindowAbove - e.GetY()) < Finger)
+                Map.ClickInfoWindow();
+            else if (tapped.Marker != null)
+                Map.ShowInfoWindow(tapped.Marker);
+            else
+                Map.CloseInfoWindow();
+            return true;
+        }
+
+        // Two fingers pinching: the visible region shrinks (scale below 1) or grows around its centre.
+        public void Pinch(double scale)
+        {
+            var bounds = Map.Projection.VisibleRegion.LatLngBounds;
+            var latitude = (bounds.Southwest.Latitude + bounds.Northeast.Latitude) / 2;
+            var longitude = (bounds.Southwest.Longitude + bounds.Northeast.Longitude) / 2;
+            var height = (bounds.Northeast.Latitude - bounds.Southwest.Latitude) * scale / 2;
+            var width = (bounds.Northeast.Longitude - bounds.Southwest.Longitude) * scale / 2;
+            Map.MoveCamera(new LatLngBounds(new LatLng(latitude - height, longitude - width), new LatLng(latitude + height, longitude + width)));
         }
     }
 

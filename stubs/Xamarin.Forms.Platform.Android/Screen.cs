@@ -4,9 +4,12 @@
 // taps, button presses and typing a user would do on it.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Host;
+using Android.Views;
 using Android.Widget;
 using Xamarin.Forms.Internals;
 using AView = Android.Views.View;
@@ -38,45 +41,74 @@ namespace Xamarin.Forms.Platform.Android
             return string.Join(Environment.NewLine, lines);
         });
 
-        // Presses the open alert's or dialog's button, else taps the button, cell or tappable view showing the text (the whole text first, else a part).
+        // Presses the open alert's or dialog's button, else taps the first button, cell, tappable or
+        // drawn view showing the text (the whole text first, else a part). While an alert or dialog is
+        // open only its buttons take a tap; nothing in a disabled view does.
         public static void Tap(string text) => AndroidSystem.Run(() =>
         {
             if (Pressed(text))
                 return;
+            RefuseWhileModal();
             var items = Items(Platform.Current.VisiblePage).ToList();
-            var item = items.FirstOrDefault(i => i.Text == text || i.Text == $"[{text}]").Element
-                       ?? items.FirstOrDefault(i => i.Text?.Contains(text) == true).Element
-                       ?? throw new InvalidOperationException("Nothing on the screen shows " + text);
-            for (var element = item; element != null && !(element is Page); element = element.Parent)
-            {
-                if (element is VisualElement visual && !visual.IsEnabled)
-                    throw new InvalidOperationException(text + " is disabled");
-                if (element is IButtonController button)
+            var shown = items.Where(i => i.Text == text || i.Text == $"[{text}]").Concat(items.Where(i => i.Text?.Contains(text) == true)).ToList();
+            if (shown.Count == 0)
+                throw new InvalidOperationException("Nothing on the screen shows " + text);
+            foreach (var (item, _) in shown)
+                for (var element = item; element != null && !(element is Page); element = element.Parent)
                 {
-                    button.SendClicked();
+                    var tap = TapOf(element, text);
+                    if (tap == null)
+                        continue;
+                    RefuseIfDisabled(item, text);
+                    tap();
                     return;
                 }
-                if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
-                {
-                    tap.SendTapped(view);
-                    return;
-                }
-                if (element is Cell cell)
-                {
-                    if (cell.Parent is ListView list && list.IsGroupingEnabled)
+            throw new InvalidOperationException(text + " cannot be tapped");
+        });
+
+        // What a tap on the element does, if it takes one.
+        static Action TapOf(Element element, string text)
+        {
+            if (element is IButtonController button)
+                return button.SendClicked;
+            if (element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+                return () => tap.SendTapped(view);
+            if (element is Cell cell && cell.Parent is ListView list)
+                return list.IsGroupingEnabled
+                    ? () =>
                     {
                         var (group, index) = ((ITemplatedItemsView<Cell>)list).TemplatedItems.GetGroupAndIndexOfItem(cell.BindingContext);
                         ((IListViewController)list).NotifyRowTapped(group, index, cell);
                     }
-                    else if (cell.Parent is ListView list2)
-                        ((IListViewController)list2).NotifyRowTapped(((ITemplatedItemsView<Cell>)list2).TemplatedItems.GetGlobalIndexOfItem(cell.BindingContext), cell);
-                    else if (cell.Parent is TableView table)
-                        ((ITableViewController)table).Model.RowSelected(cell);
-                    return;
-                }
+                    : () => ((IListViewController)list).NotifyRowTapped(((ITemplatedItemsView<Cell>)list).TemplatedItems.GetGlobalIndexOfItem(cell.BindingContext), cell);
+            if (element is Cell tableCell && tableCell.Parent is TableView table)
+                return () => ((ITableViewController)table).Model.RowSelected(tableCell);
+            // A drawn view takes the touch where it drew the text, as a finger down and up there.
+            if (element is VisualElement visual && Platform.GetRenderer(visual)?.View is AView drawn)
+            {
+                var texts = DrawnTexts(drawn).ToList();
+                foreach (var (_, x, y) in texts.Where(t => t.Text == text).Concat(texts.Where(t => t.Text.Contains(text))).Take(1))
+                    return () =>
+                    {
+                        drawn.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
+                        drawn.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, x, y, 0));
+                    };
             }
-            throw new InvalidOperationException(text + " cannot be tapped");
-        });
+            return null;
+        }
+
+        static void RefuseWhileModal()
+        {
+            if (Platform.Current.Alerts.Count > 0 || AndroidSystem.Dialogs.Count > 0)
+                throw new InvalidOperationException("An alert is open: only its buttons take a tap");
+        }
+
+        static void RefuseIfDisabled(Element element, string text)
+        {
+            for (; element != null; element = element.Parent)
+                if (element is VisualElement visual && !visual.IsEnabled)
+                    throw new InvalidOperationException($"{text} cannot be used: the {visual.GetType().Name} is disabled");
+        }
 
         // Presses a button of the open dialog or alert.
         public static void Press(string button) => AndroidSystem.Run(() =>
@@ -108,6 +140,7 @@ namespace Xamarin.Forms.Platform.Android
         // Flips the switch beside the text.
         public static void Flip(string text) => AndroidSystem.Run(() =>
         {
+            RefuseWhileModal();
             var label = Items(Platform.Current.VisiblePage).First(i => i.Text?.Contains(text) == true).Element;
             var toggle = ((IElementController)label.Parent).LogicalChildren.OfType<Switch>().First();
             toggle.IsToggled = !toggle.IsToggled;
@@ -116,14 +149,45 @@ namespace Xamarin.Forms.Platform.Android
         // Types into the entry or search bar that has the placeholder (or shows the text).
         public static void Enter(string field, string text) => AndroidSystem.Run(() =>
         {
+            RefuseWhileModal();
             var element = Items(Platform.Current.VisiblePage).Select(i => i.Element)
                 .First(e => e is InputView input && (input.Placeholder == field || input.Text == field));
+            RefuseIfDisabled(element, field);
             Platform.Current.SetKeyboard(true);
             ((InputView)element).Text = text;
             Platform.Current.SetKeyboard(false);
             (element as IEntryController)?.SendCompleted();
             (element as ISearchBarController)?.OnSearchButtonPressed();
         });
+
+        // The list on the visible page shows its next screen of rows, as a swipe up does, and reports
+        // the rows that come into view.
+        public static void Scroll() => AndroidSystem.Run(() =>
+        {
+            RefuseWhileModal();
+            var list = Find<ListView>().FirstOrDefault() ?? throw new InvalidOperationException("Nothing on the screen scrolls");
+            RefuseIfDisabled(list, "The list");
+            var rows = Rows(list);
+            var first = FirstRow(list, rows.Count);
+            var next = Math.Max(first, Math.Min(first + ScreenRows, rows.Count - ScreenRows));
+            firstRows.AddOrUpdate(list, new StrongBox<int>(next));
+            foreach (var row in rows.Skip(first + ScreenRows).Take(next - first))
+                ((IListViewController)list).SendCellAppearing(row);
+        });
+
+        const int ScreenRows = 12;
+        static readonly ConditionalWeakTable<ListView, StrongBox<int>> firstRows = new ConditionalWeakTable<ListView, StrongBox<int>>();
+
+        // The list's rows, group headers among them.
+        static List<Cell> Rows(ListView list)
+        {
+            var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            return (list.IsGroupingEnabled ? Enumerable.Range(0, cells.Count).SelectMany(i => new[] { cells[i] }.Concat(cells.GetGroup(i))) : cells).ToList();
+        }
+
+        // The first row on the screen: a shorter list shows its last rows.
+        static int FirstRow(ListView list, int count) =>
+            Math.Max(0, Math.Min(firstRows.TryGetValue(list, out var first) ? first.Value : 0, count - ScreenRows));
 
         // Elements of the visible page, for what the screen cannot show as text.
         public static List<T> Find<T>() where T : Element =>
@@ -144,12 +208,13 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (element == null || element is VisualElement visual && !visual.IsVisible)
                 yield break;
-            yield return (element, TextOf(element));
+            var text = TextOf(element) ?? (element is ListView { IsEnabled: false } ? "[list]" : null);
+            yield return (element, text != null && element is VisualElement { IsEnabled: false } ? text + " (disabled)" : text);
             IEnumerable<Element> children = ((IElementController)element).LogicalChildren;
             if (element is ListView list)
             {
-                var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                children = list.IsGroupingEnabled ? Enumerable.Range(0, cells.Count).SelectMany(i => new[] { cells[i] }.Concat(cells.GetGroup(i))) : cells;
+                var rows = Rows(list);
+                children = rows.Skip(FirstRow(list, rows.Count)).Take(ScreenRows);
             }
             else if (element is TableView table)
                 children = table.Root.SelectMany(section => section);
@@ -163,7 +228,7 @@ namespace Xamarin.Forms.Platform.Android
         static string TextOf(Element element) => element switch
         {
             Label label => label.FormattedText?.ToString() ?? label.Text,
-            Button button => $"[{button.Text}]{(button.IsEnabled ? "" : " (disabled)")}",
+            Button button => $"[{button.Text}]",
             ImageButton image => $"[image {(image.Source as FileImageSource)?.File}]",
             Image image => $"[image {(image.Source as FileImageSource)?.File}]",
             Entry entry => $"[entry {entry.Placeholder}: {entry.Text}]",
@@ -182,8 +247,15 @@ namespace Xamarin.Forms.Platform.Android
             var ops = renderer.View.Drawn;
             if (ops.Count == 0)
                 return null;
-            var texts = ops.Where(o => o.StartsWith("text ")).Select(o => o.Substring(5, o.IndexOf(" @") - 5)).Where(t => t.Length > 0).ToList();
-            return $"<{renderer.Element.GetType().Name} drew {ops.Count} shapes{(texts.Count > 0 ? ": " + string.Join(" ", texts) : "")}>";
+            var texts = DrawnTexts(renderer.View).Select(t => t.Text).ToList();
+            return $"<{renderer.Element.GetType().Name} drew {ops.Count} shapes{(texts.Count > 0 ? ": " + string.Join(" | ", texts) : "")}>";
         }
+
+        // The texts the view drew, where it drew them.
+        static IEnumerable<(string Text, float X, float Y)> DrawnTexts(AView view) =>
+            from op in view.Drawn
+            where op.StartsWith("text ") && op.IndexOf(" @(") > 5
+            let at = op.Substring(op.IndexOf(" @(") + 3).Split(')')[0].Split(',')
+            select (op.Substring(5, op.IndexOf(" @(") - 5), float.Parse(at[0], CultureInfo.InvariantCulture), float.Parse(at[1], CultureInfo.InvariantCulture));
     }
 }
