@@ -9,49 +9,115 @@ public partial class Resource {
         public const int acceptable = 2130837504;
         
         // aapt resource value: 0x7f020001
-        public const int bad = 2130837505;
+        public const int back = 2130837505;
         
         // aapt resource value: 0x7f020002
-        public const int darkgrey = 2130837506;
+        public const int bad = 2130837506;
         
         // aapt resource value: 0x7f020003
-        public const int darkRed = 2130837507;
+        public const int black_back = 2130837507;
         
         // aapt resource value: 0x7f020004
-        public const int good = 2130837508;
+        public const int chart_new = 2130837508;
         
         // aapt resource value: 0x7f020005
-        public const int green = 2130837509;
+        public const int cursor = 2130837509;
         
         // aapt resource value: 0x7f020006
-        public const int lightblue = 2130837510;
+        public const int darkgrey = 2130837510;
         
         // aapt resource value: 0x7f020007
-        public const int moderate = 2130837511;
+        public const int darkRed = 2130837511;
         
         // aapt resource value: 0x7f020008
-        public const int orange = 2130837512;
+        public const int factory = 2130837512;
         
         // aapt resource value: 0x7f020009
-        public const int red = 2130837513;
+        public const int good = 2130837513;
         
         // aapt resource value: 0x7f02000a
-        public const int round_error_24 = 2130837514;
+        public const int green = 2130837514;
         
         // aapt resource value: 0x7f02000b
-        public const int round_error_24_black = 2130837515;
+        public const int index_new = 2130837515;
         
         // aapt resource value: 0x7f02000c
-        public const int satisfactory = 2130837516;
+        public const int info = 2130837516;
         
         // aapt resource value: 0x7f02000d
-        public const int sufficient = 2130837517;
+        public const int lightblue = 2130837517;
         
         // aapt resource value: 0x7f02000e
-        public const int unknown = 2130837518;
+        public const int loveit = 2130837518;
         
         // aapt resource value: 0x7f02000f
-        public const int yellow = 2130837519;
+        public const int map = 2130837519;
+        
+        // aapt resource value: 0x7f020010
+        public const int moderate = 2130837520;
+        
+        // aapt resource value: 0x7f020011
+        public const int norms_new = 2130837521;
+        
+        // aapt resource value: 0x7f020012
+        public const int orange = 2130837522;
+        
+        // aapt resource value: 0x7f020013
+        public const int ranking_new = 2130837523;
+        
+        // aapt resource value: 0x7f020014
+        public const int readings_new = 2130837524;
+        
+        // aapt resource value: 0x7f020015
+        public const int red = 2130837525;
+        
+        // aapt resource value: 0x7f020016
+        public const int refresh = 2130837526;
+        
+        // aapt resource value: 0x7f020017
+        public const int round_error_24 = 2130837527;
+        
+        // aapt resource value: 0x7f020018
+        public const int round_error_24_black = 2130837528;
+        
+        // aapt resource value: 0x7f020019
+        public const int satisfactory = 2130837529;
+        
+        // aapt resource value: 0x7f02001a
+        public const int search = 2130837530;
+        
+        // aapt resource value: 0x7f02001b
+        public const int settings = 2130837531;
+        
+        // aapt resource value: 0x7f02001c
+        public const int sortdown = 2130837532;
+        
+        // aapt resource value: 0x7f02001d
+        public const int sortup = 2130837533;
+        
+        // aapt resource value: 0x7f02001e
+        public const int sub_bg = 2130837534;
+        
+        // aapt resource value: 0x7f02001f
+        public const int sufficient = 2130837535;
+        
+        // aapt resource value: 0x7f020020
+        public const int thumbsdown = 2130837536;
+        
+        // aapt resource value: 0x7f020021
+        public const int thumbsup = 2130837537;
+        
+        // aapt resource value: 0x7f020022
+        public const int tick2 = 2130837538;
+        
+        // aapt resource value: 0x7f020023
+        public const int trophy = 2130837539;
+        
+        // aapt resource value: 0x7f020024
+        public const int unknown = 2130837540;
+        
+        // aapt resource value: 0x7f020025
+        public const int yellow = 2130837541;
         
         static Drawable() {
             Android.Runtime.ResourceIdManager.UpdateIdValues();
