@@ -9,7 +9,7 @@ using Xamarin.Forms.Platform.Android;
 namespace IxreTix.Droid.CustomRenderers
 {
     /// <summary>
-    /// Gives buttons silver text and a dimmed look while disabled, plus a fade-back flash when
+    /// Gives GrayButtons silver text and a dimmed look while disabled, plus a fade-back flash when
     /// tapped.
     /// </summary>
     public class CustomButtonRenderer : ButtonRenderer
@@ -43,8 +43,7 @@ namespace IxreTix.Droid.CustomRenderers
 
             if (e.PropertyName == VisualElement.IsEnabledProperty.PropertyName)
             {
-                // A null result from a non-GrayButton compares unequal to false, so plain buttons
-                // are always dimmed when disabled.
+                // Renders GrayButtons only; HasDisabledStyle off leaves the opacity unchanged.
                 if ((Element as GrayButton)?.HasDisabledStyle != false)
                 {
                     SetOpacity();

@@ -12,7 +12,7 @@ namespace IxreTix.Droid.Services
         public static bool CheckPlayServicesAvailability(Context context)
         {
             var app = (App)Xamarin.Forms.Application.Current;
-            var settings = (ISettingsService)app?.IocContainer?.Resolve(typeof(ISettingsService));
+            var settings = (ISettingsService)app?.Container?.Resolve(typeof(ISettingsService));
             // Returns false without checking Play services when the service is missing or
             // notifications are off. The setting defaults to off.
             if (settings == null || !settings.GetSetting("EnabledNotifications", false))

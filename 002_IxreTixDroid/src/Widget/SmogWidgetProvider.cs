@@ -228,7 +228,7 @@ namespace IxreTix.Droid.Widget
             var app = Application.Current as App;
             // Falls back to a new file-backed settings service when the Forms app or its container
             // is not running, e.g. when the widget wakes the process.
-            return (app?.IocContainer?.Resolve(typeof(ISettingsService)) as ISettingsService) ?? new SettingsService(new FileSystem());
+            return (app?.Container?.Resolve(typeof(ISettingsService)) as ISettingsService) ?? new SettingsService(new FileSystem());
         }
 
         private void RefreshWidget(Context context, int appWidgetId)

@@ -35,7 +35,7 @@ namespace ObtaRen.Utils
             Logger.Info("Initializing...");
 
             // Waits six seconds before anything is checked, then runs the version check to
-            // completion before the rate prompt, so the two dialogs never open at the same time.
+            // completion so no dialogs overlap; a start showing what's new skips the rate prompt.
             await Task.Delay(6000);
             await CheckVersion();
             if (!ShowWhatsNewIfNeeded())
