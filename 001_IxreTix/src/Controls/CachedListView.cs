@@ -2,9 +2,13 @@ using Xamarin.Forms;
 
 namespace IxreTix.Controls
 {
-    // ListView that recycles its cells.
+    /// <summary>
+    /// ListView that recycles its cells.
+    /// </summary>
     public class CachedListView : ListView
     {
-        public CachedListView() : base(ListViewCachingStrategy.RecycleElement) { }
+        public CachedListView() : base(ListViewCachingStrategy.RecycleElement)
+        {
+        }
     }
 }

@@ -2,7 +2,9 @@ using Xamarin.Forms;
 
 namespace IxreTix.Controls
 {
-    // Holder of the main page's header image; MainPage sets its Content.
+    /// <summary>
+    /// Holder of the main page's header image; MainPage sets its Content.
+    /// </summary>
     public class FactoryImage : ContentView
     {
     }

@@ -6,12 +6,19 @@ using Xamarin.Forms;
 
 namespace IxreTix.Converters
 {
-    // Station -> whether its level on the chosen index is known.
+    /// <summary>
+    /// Station -> whether its level on the chosen index is known.
+    /// </summary>
     public class AirQualityToBoolConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => (value as IAirQuality)?.CurrentAirQualityIndex() >= 0;
+        {
+            return (value as IAirQuality)?.CurrentAirQualityIndex() >= 0;
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -7,12 +7,19 @@ using Xamarin.Forms;
 
 namespace IxreTix.Converters
 {
-    // Station -> colour of its level on the chosen index.
+    /// <summary>
+    /// Station -> colour of its level on the chosen index.
+    /// </summary>
     public class AirQualityToColorConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-            => ColorHelper.ColorForAirQuality((value as IAirQuality)?.CurrentAirQualityIndex());
+        {
+            return ColorHelper.ColorForAirQuality((value as IAirQuality)?.CurrentAirQualityIndex());
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

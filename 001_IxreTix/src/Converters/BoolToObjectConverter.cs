@@ -9,8 +9,14 @@ namespace IxreTix.Converters
         public object OnTrue { get; set; }
         public object OnFalse { get; set; }
 
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => value is true ? OnTrue : OnFalse;
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is true ? OnTrue : OnFalse;
+        }
 
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotSupportedException();
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

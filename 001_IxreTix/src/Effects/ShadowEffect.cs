@@ -2,9 +2,14 @@ using Xamarin.Forms;
 
 namespace IxreTix.Effects
 {
-    // Resolved to the Android head's ShadowEffect (ResolutionGroupName "IxreTix", ExportEffect "ShadowEffect").
+    /// <summary>
+    /// Resolved to the Android head's ShadowEffect (ResolutionGroupName "IxreTix", ExportEffect
+    /// "ShadowEffect").
+    /// </summary>
     public class ShadowEffect : RoutingEffect
     {
-        public ShadowEffect() : base("IxreTix.ShadowEffect") { }
+        public ShadowEffect() : base("IxreTix.ShadowEffect")
+        {
+        }
     }
 }

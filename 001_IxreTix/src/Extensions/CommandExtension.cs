@@ -4,14 +4,22 @@ using Xamarin.Forms.Xaml;
 
 namespace IxreTix.Extensions
 {
-    // {ext:Command Command=Name}: a binding to the command Name of the binding context.
+    /// <summary>
+    /// {ext:Command Command=Name}: a binding to the command Name of the binding context.
+    /// </summary>
     [ContentProperty(nameof(Command))]
     public class CommandExtension : IMarkupExtension<BindingBase>
     {
         public string Command { get; set; }
 
-        public BindingBase ProvideValue(IServiceProvider serviceProvider) => new Binding(Command);
+        public BindingBase ProvideValue(IServiceProvider serviceProvider)
+        {
+            return new Binding(Command);
+        }
 
-        object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider) => ProvideValue(serviceProvider);
+        object IMarkupExtension.ProvideValue(IServiceProvider serviceProvider)
+        {
+            return ProvideValue(serviceProvider);
+        }
     }
 }

@@ -7,7 +7,14 @@ namespace IxreTix.Extensions
     {
         public static TimeDto ToTimeDto(this DateTime? date)
         {
-            return date == null ? null : new TimeDto { Hour = date.Value.Hour, Minute = date.Value.Minute };
+            if (date == null)
+                return null;
+
+            return new TimeDto
+            {
+                Hour = date.Value.Hour,
+                Minute = date.Value.Minute
+            };
         }
     }
 }

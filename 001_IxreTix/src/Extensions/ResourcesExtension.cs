@@ -1,6 +1,8 @@
 namespace IxreTix.Extensions
 {
-    // The font sizes of App.xaml (SmallFont, MediumFont) for code-behind.
+    /// <summary>
+    /// The font sizes of App.xaml (SmallFont, MediumFont) for code-behind.
+    /// </summary>
     public static class ResourcesExtension
     {
         public const double SmallFont = 14;

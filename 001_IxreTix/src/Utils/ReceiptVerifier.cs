@@ -5,7 +5,9 @@ using Xamarin.Forms;
 
 namespace IxreTix.Utils
 {
-    // Store purchases are verified by the app's backend (ISmogService.ValidateReceipt).
+    /// <summary>
+    /// Store purchases are verified by the app's backend (ISmogService.ValidateReceipt).
+    /// </summary>
     public class ReceiptVerifier : IInAppBillingVerifyPurchase
     {
         private readonly ISmogService smogService;
