@@ -37,7 +37,7 @@ namespace IxreTix
             containerRegistry.RegisterSingleton<ISettingsService, SettingsService>();
             containerRegistry.RegisterSingleton<ISmogService, OpenAirQualityService>();
             containerRegistry.RegisterSingleton<IStationsCache, StationsCache>();
-            containerRegistry.Register<INotificationUtils, NotificationUtils>();
+            containerRegistry.RegisterSingleton<INotificationUtils, NotificationUtils>();
             containerRegistry.RegisterInstance(InAppBilling);
             containerRegistry.RegisterInstance(KeyChain);
             containerRegistry.RegisterSingleton<IInAppBillingVerifyPurchase, ReceiptVerifier>();

@@ -22,6 +22,9 @@ namespace Server
 {
     public static class ServerApp
     {
+        // The device registrations the last started server holds, by push token (for tests).
+        public static IReadOnlyDictionary<string, DeviceEntry> Devices { get; private set; }
+
         class StationData
         {
             public Station Station { get; set; }
@@ -44,6 +47,7 @@ namespace Server
             var now = DateTime.UtcNow;
             var firstHour = new DateTime(now.Year, now.Month, now.Day, now.Hour, 0, 0, DateTimeKind.Utc).AddDays(-5);
             var devices = new ConcurrentDictionary<string, DeviceEntry>();
+            Devices = devices;
             var logsFolder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "IxreTixServer")).FullName;
             var json = new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver(), NullValueHandling = NullValueHandling.Ignore };
 

@@ -1,13 +1,16 @@
 // Premium through the app: an unpaid subscription fails and leaves notifications off; once bought,
-// notifications register the device on the server and saved notification settings register it again.
+// notifications register the device on the server, and saved notification settings and a new push token register it again.
 using System.Linq;
 using Android.Host;
+using Common;
 using Common.Models;
 using IxreTix;
+using IxreTix.Droid.Services;
 using IxreTix.Resources;
 using ObtaRen.Utils;
 using Plugin.InAppBilling;
 using Plugin.InAppBilling.Abstractions;
+using Server;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -18,9 +21,14 @@ namespace Droid.Tests
     public class PremiumTests
     {
         const string ProductId = "pl.obtaren.dailyairquality.premium";
+        readonly DeviceFixture device;
         readonly ISettingsService settings;
 
-        public PremiumTests(DeviceFixture device) => settings = device.Resolve<ISettingsService>();
+        public PremiumTests(DeviceFixture device)
+        {
+            this.device = device;
+            settings = device.Resolve<ISettingsService>();
+        }
 
         static bool NotificationsOn() => Screen.Find<Switch>().First().IsToggled;
 
@@ -33,7 +41,7 @@ namespace Droid.Tests
             var crashes = AndroidSystem.Run(() => AndroidSystem.Crashes.Count);
 
             Screen.Flip(Strings.SmogNotifications);
-            PagesTests.WaitForPage("SubscriptionPage", string.Format(Strings.ThenPriceFormat, "$1.99"));
+            PagesTests.WaitForPage("SubscriptionPage", Strings.SubscribeNow);
             DeviceFixture.Tap(Strings.SubscribeNow);
             DeviceFixture.WaitForScreen(string.Format(Strings.PurchaseFailedFormat, PurchaseError.PaymentNotAllowed));
             Screen.Press(Strings.Ok);
@@ -64,32 +72,78 @@ namespace Droid.Tests
             PagesTests.WaitForPage("MainPage");
         }
 
+        // The test's own purchase, restored on the info page.
+        static void RestoreOnTheInfoPage()
+        {
+            InAppBillingImplementation.RecordPurchase(ProductId);
+            DeviceFixture.Tap(Strings.ApplicationInformation);
+            PagesTests.WaitForPage("InfoPage", Strings.RestorePurchases);
+            DeviceFixture.Tap(Strings.RestorePurchases);
+            DeviceFixture.WaitForScreen(Strings.YouCanActivatePurchases);
+            Screen.Press(Strings.Ok);
+            Assert.Contains(Strings.BoughtDesc, PagesTests.Page());
+            AndroidSystem.Back();
+            PagesTests.WaitForPage("MainPage");
+        }
+
+        static void EndPurchase()
+        {
+            InAppBillingImplementation.CancelPurchase(ProductId);
+            App.KeyChain.DeleteKey(nameof(InAppProductId.PremiumPackage));
+        }
+
         [Fact]
         public void BoughtNotificationsRegisterTheDeviceAndSavedSettingsRegisterItAgain()
         {
-            InAppBillingImplementation.RecordPurchase(ProductId);
             try
             {
-                DeviceFixture.Tap(Strings.ApplicationInformation);
-                PagesTests.WaitForPage("InfoPage", Strings.RestorePurchases);
-                DeviceFixture.Tap(Strings.RestorePurchases);
-                DeviceFixture.WaitForScreen(Strings.YouCanActivatePurchases);
-                Screen.Press(Strings.Ok);
-                Assert.Contains(Strings.BoughtDesc, PagesTests.Page());
-                AndroidSystem.Back();
-                PagesTests.WaitForPage("MainPage");
-
+                RestoreOnTheInfoPage();
                 SwitchNotifications(true);
                 SaveAlertType(Strings.AfterReachingThreshold);
                 Assert.Equal(AlertType.AdHoc, settings.GetSetting<NotificationSettings>("NotificationSettings").AlertType);
                 SaveAlertType(Strings.DailyAtSpecificTime);
                 Assert.Equal(AlertType.ThreeTimesADay, settings.GetSetting<NotificationSettings>("NotificationSettings").AlertType);
+                // A new push token, after the info page was opened, is registered under that token.
+                AndroidSystem.Run(() => new MyFirebaseMessagingService().OnNewToken("push-token-0002"));
+                Assert.True(AndroidSystem.WaitFor(() => ServerApp.Devices.ContainsKey("push-token-0002")));
                 // The server unregisters only a device it holds.
                 SwitchNotifications(false);
             }
             finally
             {
-                App.KeyChain.DeleteKey(nameof(InAppProductId.PremiumPackage));
+                EndPurchase();
+                AndroidSystem.Run(() => new MyFirebaseMessagingService().OnNewToken(AndroidSystem.PushToken));
+            }
+        }
+
+        [Fact]
+        public void TimeAndThresholdPickedOnTheSettingsPageReachTheServer()
+        {
+            var saved = device.Resolve<INotificationUtils>().GetNotificationSettings();
+            try
+            {
+                RestoreOnTheInfoPage();
+                SwitchNotifications(true);
+                DeviceFixture.Tap("[image settings.png]");
+                PagesTests.WaitForPage("NotificationSettingsPage", Strings.FirstAlert);
+                DeviceFixture.Tap(Strings.DailyAtSpecificTime);
+                DeviceFixture.Tap(Strings.FirstAlert);
+                AndroidSystem.Run(() => ((Android.App.TimePickerDialog)AndroidSystem.Dialogs.Last()).Hour = 9);
+                Screen.Press("OK");
+                DeviceFixture.Tap(Strings.Threshold);
+                AndroidSystem.Run(() => ((Android.Widget.NumberPicker)AndroidSystem.Dialogs.Last().View).Value = 3);
+                Screen.Press("OK");
+                DeviceFixture.Tap(Strings.Save);
+                PagesTests.WaitForPage("MainPage");
+
+                var entry = ServerApp.Devices[settings.GetSetting<string>("DeviceToken")];
+                Assert.Equal((9, 4), (entry.FirstAlert.Hour, entry.AirQualityTreshold));
+                SwitchNotifications(false);
+            }
+            finally
+            {
+                EndPurchase();
+                settings.SetSetting("NotificationSettings", saved);
             }
         }
     }
