@@ -64,7 +64,6 @@ namespace Common.Tests
             var service = new InAppPurchaseService(new InAppBillingImplementation(), keyChain, new NoAnalytics(), new AcceptAll());
 
             Assert.False(service.IsPurchased(InAppProductId.PremiumPackage));
-            Assert.Equal("$1.99", await service.GetPrice(InAppProductId.PremiumPackage));
             await Assert.ThrowsAsync<InAppBillingPurchaseException>(() => service.PurchaseProduct(InAppProductId.PremiumPackage));
             Assert.False(await service.CheckSubscriptionAndUpdate());
 

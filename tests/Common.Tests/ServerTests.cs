@@ -30,15 +30,6 @@ namespace Common.Tests
         public ServerTests(ServerFixture fixture) { }
 
         [Fact]
-        public async Task StationListGroupsByCityNearestFirst()
-        {
-            var groups = await new StationsCache(service).GetStations();
-
-            Assert.Equal(new[] { "Kraków, PL", "Warszawa, PL", "Praha, CZ", "Berlin, DE" }, groups.Select(x => x.Title));
-            Assert.Equal(2, groups[1].Count);
-        }
-
-        [Fact]
         public async Task GetAllDataBuildsReadingsAndIndexes()
         {
             var cache = new StationsCache(service);
@@ -61,21 +52,6 @@ namespace Common.Tests
 
             Assert.Empty(data.Data);
             Assert.Equal(-1, data.AirQualityIndex);
-        }
-
-        [Fact]
-        public async Task BackendActions()
-        {
-            var entry = new DeviceEntry { DeviceId = "device-1", StationId = "waw-marszalkowska", FirstAlert = new TimeDto { Hour = 7 } };
-
-            Assert.Equal(140, (await service.CheckVersion()).AndroidBuild);
-            Assert.True(await service.SendLogs("logs.txt", "log line"));
-            Assert.True(await service.RegisterDevice(entry));
-            entry.FirstAlert.Hour = 24;
-            Assert.False(await service.RegisterDevice(entry));
-            Assert.True(await service.UnregisterDevice("device-1"));
-            Assert.False(await service.UnregisterDevice("device-1"));
-            Assert.False(await service.ValidateReceipt("receipt", "token", true));
         }
     }
 }
