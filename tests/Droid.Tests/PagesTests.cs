@@ -1,5 +1,5 @@
 // The app's pages reached from the main page as a user does: stations list and search, rankings, the
-// air-quality and info pages.
+// chart's sensors, the air-quality and info pages.
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -107,6 +107,16 @@ namespace Droid.Tests
             WaitForPage("AirQualityPage");
             AndroidSystem.Back();
             WaitForPage("MainPage");
+        }
+
+        [Fact]
+        public void ChartButtonsSwitchTheChartToThatSensorAndItsNorm()
+        {
+            var pm10 = device.Resolve<ISettingsService>().GetSetting<StationAllData>("StationData").Data.Single(x => x.Name == "PM10");
+            DeviceFixture.Tap("[PM10]");
+            Assert.True(AndroidSystem.WaitFor(() => Page().Contains(pm10.FullName) && Page().Contains(string.Format(Strings.NormFormat, (int)pm10.Norm))), Screen.Text());
+            // Back to the sensor the chart starts with.
+            DeviceFixture.Tap("[PM2.5]");
         }
 
         [Fact]
