@@ -35,14 +35,11 @@ namespace Android.Host
         public static bool KeyboardShown { get; set; }
         public static string PackageName { get; set; } = "pl.obtaren.ixretix";
 
-        public static readonly List<string> Analytics = new List<string>();
         public static readonly List<Exception> Crashes = new List<Exception>();
-        public static readonly List<Exception> Uncaught = new List<Exception>();
         public static readonly List<string> Toasts = new List<string>();
         public static string Hud { get; set; }
         public static readonly List<Dialog> Dialogs = new List<Dialog>();
         public static readonly List<Intent> StartedIntents = new List<Intent>();
-        public static readonly Dictionary<string, NotificationChannel> NotificationChannels = new Dictionary<string, NotificationChannel>();
         public static readonly List<Alarm> Alarms = new List<Alarm>();
         public static readonly SortedDictionary<int, Widget> Widgets = new SortedDictionary<int, Widget>();
 
@@ -90,10 +87,7 @@ namespace Android.Host
                 }
                 catch (Exception e)
                 {
-                    var args = new RaiseThrowableEventArgs(e);
-                    AndroidEnvironment.Raise(args);
-                    if (!args.Handled)
-                        lock (Uncaught) Uncaught.Add(e);
+                    AndroidEnvironment.Raise(new RaiseThrowableEventArgs(e));
                 }
             }
         }
@@ -188,18 +182,6 @@ namespace Android.Host
         });
 
         public static void Back() => Run(() => CurrentActivity?.OnBackPressed());
-
-        public static void Pause() => Run(() =>
-        {
-            CurrentActivity?.PerformPause();
-            CurrentActivity?.PerformStop();
-        });
-
-        public static void Resume() => Run(() =>
-        {
-            CurrentActivity?.PerformStart();
-            CurrentActivity?.PerformResume();
-        });
 
         public static void Destroy(Activity activity) => Run(() =>
         {

@@ -62,7 +62,6 @@ namespace Android.App
         Window window;
 
         public Window Window => window ??= new Window(this);
-        public bool IsFinishing { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) =>
             AndroidSystem.Application?.Dispatch(c => c.OnActivityCreated(this, savedInstanceState));
@@ -81,7 +80,6 @@ namespace Android.App
 
         public void Finish()
         {
-            IsFinishing = true;
             AndroidSystem.Post(() => AndroidSystem.Destroy(this));
         }
 
@@ -176,7 +174,6 @@ namespace Android.App
     {
         public void CreateNotificationChannel(NotificationChannel channel)
         {
-            lock (AndroidSystem.NotificationChannels) AndroidSystem.NotificationChannels[channel.Id] = channel;
         }
     }
 

@@ -49,7 +49,6 @@ namespace Android.Graphics
 
         public static int Argb(int alpha, int red, int green, int blue) => (alpha & 0xFF) << 24 | (red & 0xFF) << 16 | (green & 0xFF) << 8 | (blue & 0xFF);
 
-        public int ToArgb() => argb;
 
         public static implicit operator int(Color color) => color.argb;
 
@@ -291,7 +290,6 @@ namespace Android.Graphics
         public List<string> Ops { get; }
         public Rect ClipBounds => new Rect(0, 0, Width, Height);
 
-        public IEnumerable<string> Texts => Ops.Where(o => o.StartsWith("text ")).Select(o => o.Substring(5, o.IndexOf(" @") - 5));
 
         void Add(FormattableString op) => Ops.Add(FormattableString.Invariant(op));
 

@@ -40,8 +40,6 @@ namespace Prism.Mvvm
         /// <summary>Set by the application: creates a view model of the given type for the given view.</summary>
         internal static Func<BindableObject, Type, object> Factory;
 
-        public static bool GetAutowireViewModel(BindableObject bindable) => (bool)bindable.GetValue(AutowireViewModelProperty);
-
         public static void SetAutowireViewModel(BindableObject bindable, bool value) => bindable.SetValue(AutowireViewModelProperty, value);
 
         private static void OnAutowireViewModelChanged(BindableObject bindable, object oldValue, object newValue)

@@ -1,6 +1,6 @@
 // Stand-in for Firebase (Firebase.Iid, Firebase.Messaging, Firebase.Analytics) and the Crashlytics
 // binding (not to be had here): the instance id gives the device's push token, analytics events
-// and logged crashes are kept by the Android stand-in's system.
+// are dropped and logged crashes are kept by the Android stand-in's system.
 using System.Linq;
 using Android.App;
 using Android.Content;
@@ -41,15 +41,12 @@ namespace Firebase.Analytics
 
         public static FirebaseAnalytics GetInstance(Context context) => instance;
 
-        public void SetCurrentScreen(Activity activity, string screenName, string screenClassOverride) =>
-            Add($"screen {screenName} ({screenClassOverride})");
-
-        public void LogEvent(string name, Bundle parameters) =>
-            Add(parameters.Keys.Any() ? $"{name} {parameters}" : name);
-
-        static void Add(string entry)
+        public void SetCurrentScreen(Activity activity, string screenName, string screenClassOverride)
         {
-            lock (AndroidSystem.Analytics) AndroidSystem.Analytics.Add(entry);
+        }
+
+        public void LogEvent(string name, Bundle parameters)
+        {
         }
     }
 }

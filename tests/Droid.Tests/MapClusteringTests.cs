@@ -1,5 +1,5 @@
-// Station pins on the map page: grouped into clusters at a wide view, single once zoomed in; a station
-// on a line between grid cells is shown once.
+// Station pins on the map page: grouped into clusters at a wide view, single once zoomed in, chosen
+// through a pin's info window; a station on a line between grid cells is shown once.
 using System.Collections.Generic;
 using System.Linq;
 using Android.Gms.Maps;
@@ -35,12 +35,33 @@ namespace Droid.Tests
             try
             {
                 var twoStations = string.Format(Strings.ClusterAnnotationTitleFormat, 2);
-                ShowsAt(map, 45, 10, 56, 25, twoStations, twoStations, "pin", "pin");
+                ShowsAt(map, 48, 13, 53, 24, twoStations, twoStations, "pin", "pin");
                 ShowsAt(map, 52.1, 20.9, 52.3, 21.1, "pin", "pin");
             }
             finally
             {
                 AndroidSystem.Back();
+            }
+        }
+
+        [Fact]
+        public void StationChosenInItsInfoWindowIsShownOnTheMainPage()
+        {
+            DeviceFixture.Tap(Strings.SmogMap);
+            Assert.True(AndroidSystem.WaitFor(() => Screen.Find<StationsMap>().Any()));
+            var map = AndroidSystem.Run(() => ((StationsMapRenderer)Platform.GetRenderer(Screen.Find<StationsMap>().Single())).Control.Map);
+            try
+            {
+                ShowsAt(map, 52.1, 20.9, 52.3, 21.1, "pin", "pin");
+                DeviceFixture.Tap("pin 52.16,21.03");
+                DeviceFixture.WaitForScreen("Warszawa Ursynów");
+                DeviceFixture.Tap("Warszawa Ursynów");
+                PagesTests.WaitForPage("MainPage", "Warszawa Ursynów");
+            }
+            finally
+            {
+                PagesTests.ChooseStation("krakow", "al. Krasińskiego", "Berlin, DE");
+                PagesTests.WaitForPage("MainPage", "Kraków Krasińskiego");
             }
         }
 

@@ -28,7 +28,7 @@ namespace Droid.Tests
             Assert.True(AndroidSystem.WaitFor(() => Page().StartsWith($"[page {page}]") && Page().Contains(text)), Screen.Text());
 
         // Searches the stations list and chooses the street shown; the other one must be filtered out.
-        static void ChooseStation(string phrase, string street, string filteredOut)
+        internal static void ChooseStation(string phrase, string street, string filteredOut)
         {
             DeviceFixture.Tap("[image search.png]");
             WaitForPage("StationsPage", filteredOut);
@@ -50,6 +50,28 @@ namespace Droid.Tests
             {
                 ChooseStation("krakow", "al. Krasińskiego", "Berlin, DE");
                 WaitForPage("MainPage", "Kraków Krasińskiego");
+            }
+        }
+
+        [Fact]
+        public void ScrollingToTheEndOfTheStationsListLoadsTheNextPage()
+        {
+            DeviceFixture.Tap("[image search.png]");
+            WaitForPage("StationsPage", "Berlin, DE");
+            try
+            {
+                // The first page holds the nearest 50 of the server's 52 cities; the farthest comes with the next.
+                Assert.True(AndroidSystem.WaitFor(() => !Page().Contains("[image map.png] (disabled)")));
+                Assert.True(AndroidSystem.WaitFor(() =>
+                {
+                    Screen.Scroll();
+                    return Page().Contains("Reykjavík, IS");
+                }), Screen.Text());
+            }
+            finally
+            {
+                AndroidSystem.Back();
+                WaitForPage("MainPage");
             }
         }
 
