@@ -1,6 +1,7 @@
 // Premium through the app: an unpaid subscription fails and leaves notifications off; once bought,
 // notifications register the device on the server, and saved notification settings and a new push token register it again.
 using System.Linq;
+using System.Threading;
 using Android.Host;
 using Common;
 using Common.Models;
@@ -53,9 +54,11 @@ namespace Droid.Tests
             Assert.False(settings.GetSetting("EnabledNotifications", false));
         }
 
-        // The switch keeps the new state only when the server took the (un)registration.
+        // The switch keeps the new state only when the server took the (un)registration. A user's flip, as a tap,
+        // comes after the app has had the answer to its last request.
         void SwitchNotifications(bool on)
         {
+            Thread.Sleep(900);
             Screen.Flip(Strings.SmogNotifications);
             Assert.True(AndroidSystem.WaitFor(() => AndroidSystem.Hud == null && settings.GetSetting("EnabledNotifications", !on) == on), Screen.Text());
             Assert.Equal(on, AndroidSystem.Run(NotificationsOn));
