@@ -43,8 +43,8 @@ namespace Xamarin.Forms.Maps.Android
                 drawnMarkers.Add((marker, x, y));
                 canvas.DrawText(marker.Options.Title ?? string.Format(CultureInfo.InvariantCulture, "pin {0:0.00},{1:0.00}", position.Latitude, position.Longitude), x, y, paint);
             }
-            var window = drawnMarkers.FirstOrDefault(m => m.Marker == Map.InfoWindowMarker);
-            if (Map.InfoWindow == null || window.Marker == null)
+            var window = OpenWindow();
+            if (window.Marker == null)
                 return;
             canvas.Save();
             canvas.Translate(window.X, window.Y - WindowAbove);
@@ -52,15 +52,19 @@ namespace Xamarin.Forms.Maps.Android
             canvas.Restore();
         }
 
+        // The marker whose info window is open, where it was drawn; none while no window is open.
+        (Marker Marker, float X, float Y) OpenWindow() =>
+            Map.InfoWindow == null ? default : drawnMarkers.FirstOrDefault(m => m.Marker == Map.InfoWindowMarker);
+
         // A tap on the open info window clicks it; one on a marker opens the marker's info window;
         // one elsewhere closes it.
         public override bool OnTouchEvent(MotionEvent e)
         {
             if (e.Action != MotionEventActions.Up)
                 return true;
-            var window = drawnMarkers.FirstOrDefault(m => m.Marker == Map.InfoWindowMarker);
+            var window = OpenWindow();
             var tapped = drawnMarkers.FirstOrDefault(m => Math.Abs(m.X - e.GetX()) < Finger && Math.Abs(m.Y - e.GetY()) < Finger);
-            if (Map.InfoWindow != null && window.Marker != null && Math.Abs(window.X - e.GetX()) < Finger && Math.Abs(window.Y - WindowAbove - e.GetY()) < Finger)
+            if (window.Marker != null && Math.Abs(window.X - e.GetX()) < Finger && Math.Abs(window.Y - WindowAbove - e.GetY()) < Finger)
                 Map.ClickInfoWindow();
             else if (tapped.Marker != null)
                 Map.ShowInfoWindow(tapped.Marker);
