@@ -42,6 +42,13 @@ namespace Droid.Tests
             Screen.Tap(text);
         }
 
+        // A user's flip of the switch beside the text, at a user's pace as a tap.
+        public static void Flip(string text)
+        {
+            Thread.Sleep(900);
+            Screen.Flip(text);
+        }
+
         public static void WaitForScreen(string text) => Assert.True(AndroidSystem.WaitFor(() => Screen.Text().Contains(text)), Screen.Text());
 
         public T Resolve<T>() => (T)((App)Xamarin.Forms.Application.Current).IocContainer.Resolve(typeof(T));

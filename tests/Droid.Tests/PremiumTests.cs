@@ -1,7 +1,6 @@
 // Premium through the app: an unpaid subscription fails and leaves notifications off; once bought,
 // notifications register the device on the server, and saved notification settings and a new push token register it again.
 using System.Linq;
-using System.Threading;
 using Android.Host;
 using Common;
 using Common.Models;
@@ -21,7 +20,7 @@ namespace Droid.Tests
     [Collection("Device")]
     public class PremiumTests
     {
-        const string ProductId = "pl.obtaren.dailyairquality.premium";
+        internal const string ProductId = "pl.obtaren.dailyairquality.premium";
         readonly DeviceFixture device;
         readonly ISettingsService settings;
 
@@ -54,12 +53,11 @@ namespace Droid.Tests
             Assert.False(settings.GetSetting("EnabledNotifications", false));
         }
 
-        // The switch keeps the new state only when the server took the (un)registration. A user's flip, as a tap,
+        // The switch keeps the new state only when the server took the (un)registration. A user's flip
         // comes after the app has had the answer to its last request.
         void SwitchNotifications(bool on)
         {
-            Thread.Sleep(900);
-            Screen.Flip(Strings.SmogNotifications);
+            DeviceFixture.Flip(Strings.SmogNotifications);
             Assert.True(AndroidSystem.WaitFor(() => AndroidSystem.Hud == null && settings.GetSetting("EnabledNotifications", !on) == on), Screen.Text());
             Assert.Equal(on, AndroidSystem.Run(NotificationsOn));
             Assert.DoesNotContain(Strings.CouldNotChangeSettings, Screen.Text());
@@ -89,7 +87,7 @@ namespace Droid.Tests
             PagesTests.WaitForPage("MainPage");
         }
 
-        static void EndPurchase()
+        internal static void EndPurchase()
         {
             InAppBillingImplementation.CancelPurchase(ProductId);
             App.KeyChain.DeleteKey(nameof(InAppProductId.PremiumPackage));

@@ -3,13 +3,11 @@ using System;
 using System.Linq;
 using Android.Host;
 using Common.Models;
-using IxreTix;
 using IxreTix.Droid.Widget;
 using IxreTix.Models;
 using IxreTix.Resources;
 using ObtaRen.Utils;
 using Plugin.InAppBilling;
-using Plugin.InAppBilling.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -26,7 +24,7 @@ namespace Droid.Tests
         // The test's own purchase, restored when the widget is switched on in the app.
         static void BuyAndSwitchTheWidgetOn()
         {
-            InAppBillingImplementation.RecordPurchase("pl.obtaren.dailyairquality.premium");
+            InAppBillingImplementation.RecordPurchase(PremiumTests.ProductId);
             AndroidSystem.Run(() => Screen.Find<Switch>().Last().IsToggled = true);
             DeviceFixture.WaitForScreen(Strings.RestoreSubscription);
             DeviceFixture.Tap(Strings.RestoreSubscription);
@@ -40,8 +38,7 @@ namespace Droid.Tests
         static void SwitchOffAndEndPurchase()
         {
             AndroidSystem.Run(() => Screen.Find<Switch>().Last().IsToggled = false);
-            InAppBillingImplementation.CancelPurchase("pl.obtaren.dailyairquality.premium");
-            App.KeyChain.DeleteKey(nameof(InAppProductId.PremiumPackage));
+            PremiumTests.EndPurchase();
         }
 
         [Fact]
