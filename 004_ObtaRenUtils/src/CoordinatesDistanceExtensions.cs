@@ -25,10 +25,10 @@ namespace ObtaRen.Utils
 			double longitude = baseCoordinates.Longitude - targetCoordinates.Longitude;
 			double theta = (Math.PI * longitude) / 180;
 
-			// Rounding can push this just past 1 for identical or very close points, and Acos then
-			// returns NaN instead of 0.
+			// Rounding can push this just past 1 for identical or very close points (or past -1 for
+			// opposite ones), so it is clamped before Acos, which would return NaN.
 			double dist = Math.Sin (lat1) * Math.Sin (lat2) + Math.Cos (lat1) * Math.Cos (lat2) * Math.Cos (theta);
-			dist = Math.Acos (dist);
+			dist = Math.Acos (Math.Clamp (dist, -1, 1));
 			dist = (dist * 180 / Math.PI);
 			dist = dist * 60 * 1.1515;
 

@@ -38,31 +38,40 @@ namespace ObtaRen.Utils
         public T GetSetting<T>(string key, T defaultValue = default)
         {
             // Only a missing key returns defaultValue; a stored key is always deserialized, even
-            // if it holds JSON null.
-            if (!settings.ContainsKey(key))
+            // if it holds JSON null. The lock keeps the read off a dictionary being changed.
+            string json;
+            lock (syncObj)
             {
-                return defaultValue;
+                if (!settings.TryGetValue(key, out json))
+                {
+                    return defaultValue;
+                }
             }
 
-            return JsonConvert.DeserializeObject<T>(settings[key] ?? "");
+            return JsonConvert.DeserializeObject<T>(json ?? "");
         }
 
         public void SetSetting<T>(string key, T value)
         {
             // A null reference removes the key, so later reads get the caller's default.
             // Nullable<T> is a value type, so a null int? is stored as "null" instead.
-            if (!typeof(T).IsValueType && value is null)
+            // The change and the file write it causes go under one lock, so concurrent calls
+            // neither corrupt the dictionary nor let an older copy overwrite a newer file.
+            lock (syncObj)
             {
-                settings.Remove(key);
-            }
-            else
-            {
-                settings[key] = JsonConvert.SerializeObject(value, Formatting.Indented);
-                Logger.Info($"Saved setting {key}");
-            }
+                if (!typeof(T).IsValueType && value is null)
+                {
+                    settings.Remove(key);
+                }
+                else
+                {
+                    settings[key] = JsonConvert.SerializeObject(value, Formatting.Indented);
+                    Logger.Info($"Saved setting {key}");
+                }
 
-            // Every change rewrites the whole file.
-            SaveSettings();
+                // Every change rewrites the whole file.
+                SaveSettings();
+            }
         }
 
         private void LoadSettings()
@@ -89,7 +98,7 @@ namespace ObtaRen.Utils
         {
             try
             {
-                // Serializes a copy of the dictionary; only the file write is under the lock.
+                // Serializes a copy of the dictionary; SetSetting holds the lock around the copy too.
                 var json = JsonConvert.SerializeObject(new Dictionary<string, string>(settings));
                 var bytes = Encoding.UTF8.GetBytes(json);
 

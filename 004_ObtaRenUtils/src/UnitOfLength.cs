@@ -7,9 +7,9 @@ namespace ObtaRen.Utils
 	{
 		public static UnitOfLength Kilometers = new UnitOfLength (1.609344);
 		/// <summary>
-		/// One statute mile is about 0.8684 nautical miles.
+		/// One statute mile is 1609.344 m / 1852 m, about 0.869 nautical miles.
 		/// </summary>
-		public static UnitOfLength NauticalMiles = new UnitOfLength (0.8684);
+		public static UnitOfLength NauticalMiles = new UnitOfLength (0.868976);
 		public static UnitOfLength Miles = new UnitOfLength (1.0);
 
 		readonly double _fromMilesFactor;

@@ -125,6 +125,10 @@ namespace Common.Tests
             Assert.Equal(103, last.Count);
             Assert.Same(last, cache.LoadNextPage(last));
             Assert.Equal("k1", (await cache.GetClosestStation()).Id);
+
+            // A station where the device stands is 0 km away.
+            smog.Stations.Add(At("here", "Kraków", "PL", 50.06, 19.94));
+            Assert.Equal("0 km", (await new StationsCache(smog).GetStations())[0][0].DistanceFormatted);
         }
 
         [Fact]
