@@ -119,7 +119,7 @@ namespace Common
         {
             try
             {
-                var response = await httpClient.GetStreamAsync(FromSetting(TempFileUrl));
+                using var response = await httpClient.GetStreamAsync(FromSetting(TempFileUrl));
 
                 // The station list is a protobuf stream. Deserializing runs off the calling thread
                 // because the list may be large.

@@ -229,13 +229,16 @@ namespace Common
             cacheTime = DateTime.Now;
             cacheTask = Task.Run(async () =>
             {
+                // The awaits below may resume on another pool thread, so the one raised is kept; a
+                // pool thread that has ended meanwhile needs no reset (and would throw).
+                var thread = Thread.CurrentThread;
                 try
                 {
                     var sw = new System.Diagnostics.Stopwatch();
                     sw.Start();
 
                     // The priority change is undone in finally because pool threads are reused.
-                    Thread.CurrentThread.Priority = ThreadPriority.Highest;
+                    thread.Priority = ThreadPriority.Highest;
                     var _allStations = await smogService.GetStations();
 
                     if (_allStations == null || !_allStations.Any())
@@ -253,7 +256,8 @@ namespace Common
                 }
                 finally
                 {
-                    Thread.CurrentThread.Priority = ThreadPriority.Normal;
+                    if (thread.IsAlive)
+                        thread.Priority = ThreadPriority.Normal;
                 }
             });
 
