@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using Common.Models;
+using IxreTix.Cells;
 using IxreTix.Helpers;
 using IxreTix.Models;
 using IxreTix.Utils;
 using ObtaRen.Utils;
+using Xamarin.Forms;
 using Xunit;
 
 namespace IxreTix.Tests
@@ -67,6 +69,17 @@ namespace IxreTix.Tests
 
             UseIndex(AirQualityIndex.DailyAirQuality);
             Assert.Equal(ColorHelper.Green, ColorHelper.SensorToColor("PM10", 45, 50));
+        }
+
+        [Fact]
+        public void DateCellShowsTheDateItsViewModelSets()
+        {
+            var cell = new DatePickerCell { Placeholder = "none" };
+            cell.SetBinding(DatePickerCell.CurrentValueProperty, "Date");
+
+            cell.BindingContext = new { Date = (DateTime?) new DateTime(2026, 12, 14) };
+
+            Assert.Equal(new DateTime(2026, 12, 14).ToString("d"), cell.Detail);
         }
 
         [Fact]

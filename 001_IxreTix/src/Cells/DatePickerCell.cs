@@ -91,8 +91,17 @@ namespace IxreTix.Cells
             return CurrentValue?.ToString("d");
         }
 
-        public static readonly BindableProperty CurrentValueProperty = BindableProperty.Create(nameof(CurrentValueProperty), typeof(DateTime?), typeof(DatePickerCell), null, BindingMode.TwoWay);
+        /// <summary>
+        /// The callback refreshes the shown text when a bound view model changes the value, not
+        /// only after a tap.
+        /// </summary>
+        public static readonly BindableProperty CurrentValueProperty = BindableProperty.Create(nameof(CurrentValueProperty), typeof(DateTime?), typeof(DatePickerCell), null, BindingMode.TwoWay, propertyChanged: HandleBindingPropertyChangedDelegate);
         public static readonly BindableProperty OnlyFutureProperty = BindableProperty.Create(nameof(OnlyFutureProperty), typeof(bool), typeof(DatePickerCell), false, BindingMode.TwoWay);
         public static readonly BindableProperty AnyTimeProperty = BindableProperty.Create(nameof(AnyTimeProperty), typeof(bool), typeof(DatePickerCell), false, BindingMode.TwoWay);
+
+        private static void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
+        {
+            (bindable as DatePickerCell)?.RefreshValue();
+        }
     }
 }

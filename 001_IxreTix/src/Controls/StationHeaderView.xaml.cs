@@ -41,9 +41,10 @@ namespace IxreTix.Controls
                 await element.RotateTo(0, 0);
             }
 
-            // Cleared only once the loop sees the cancellation after a full 1200 ms turn; until
-            // then a new refresh starts no second spin.
-            tokenSource = null;
+            // Cleared once the loop sees the cancellation after a full 1200 ms turn, unless a new
+            // refresh has already started a loop of its own.
+            if (tokenSource?.Token == cancellation)
+                tokenSource = null;
         }
 
         protected override async void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName]string propertyName = null)
@@ -56,9 +57,9 @@ namespace IxreTix.Controls
                 if (Device.RuntimePlatform == "Android")
                     return;
 
-                // A non-null source means a loop is still running, so a second one is never
-                // started.
-                if (IsRefreshing && tokenSource == null)
+                // A source not yet cancelled means a loop is still running, so a second one is
+                // not started; a cancelled one only finishes its last turn.
+                if (IsRefreshing && (tokenSource == null || tokenSource.IsCancellationRequested))
                 {
                     tokenSource = new CancellationTokenSource();
                     await RotateElement(refreshImage, tokenSource.Token);

@@ -188,9 +188,8 @@ namespace IxreTix.Utils
 
             // check if there are no two alerts with the same time
             var existingAlerts = alerts.Where(x => x != null).ToList();
-            // DateTime equality compares full date and time, so two alerts at the same clock time
-            // on different days are not counted as duplicates.
-            if (existingAlerts.Count != existingAlerts.Distinct().Count()) 
+            // Only the clock time counts: a saved alert may carry an earlier day's date.
+            if (existingAlerts.Count != existingAlerts.Select(x => x.Value.TimeOfDay).Distinct().Count()) 
             {
                 Alerts.ShowWarning(Strings.TwoAlertsCantBeSame);
                 return false;

@@ -22,7 +22,7 @@ namespace IxreTix.ViewModels
         private string _subtitle;
         private string _icon;
         private bool _isBusy;
-        private bool _isNotBusy;
+        private bool _isNotBusy = true;
         private bool _canLoadMore;
         private string _header;
         private string _footer;
@@ -49,7 +49,7 @@ namespace IxreTix.ViewModels
         {
             get { return _isBusy; }
             // IsBusy and IsNotBusy set each other; the equality guards stop the loop after one
-            // round. Both start false until one of them is first set.
+            // round. A new view model is not busy.
             set { if (_isBusy == value) return; SetProperty(ref _isBusy, value, OnIsBusyChanged); }
         }
         public bool IsNotBusy
