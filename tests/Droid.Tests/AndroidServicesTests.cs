@@ -58,6 +58,8 @@ namespace Droid.Tests
             AndroidSystem.Run(() =>
             {
                 progress.ShowIndicatorWithDelay(Strings.Loading, 100);
+                // One cancel reaches every pending show, also one that ends after another.
+                progress.ShowIndicatorWithDelay(Strings.Loading, 200);
                 progress.CancelShowIndicator();
             });
             AndroidSystem.WaitFor(() => false, 400);

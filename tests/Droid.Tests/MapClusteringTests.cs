@@ -1,14 +1,20 @@
 // Station pins on the map page: grouped into clusters at a wide view, single once zoomed in, chosen
-// through a pin's info window; a station on a line between grid cells is shown once.
+// through a pin's info window; a station on a line between grid cells is shown once; stations bound
+// before the map is ready are shown once it is.
 using System.Collections.Generic;
 using System.Linq;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Host;
+using Common.Models;
 using IxreTix.Controls;
+using IxreTix.Droid;
 using IxreTix.Droid.CustomRenderers;
 using IxreTix.Droid.MapClusterer;
+using IxreTix.Models;
 using IxreTix.Resources;
+using Xamarin.Forms;
+using Xamarin.Forms.Maps;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -63,6 +69,21 @@ namespace Droid.Tests
                 PagesTests.ChooseStation("krakow", "al. Krasińskiego", "Berlin, DE");
                 PagesTests.WaitForPage("MainPage", "Kraków Krasińskiego");
             }
+        }
+
+        [Fact]
+        public void StationsBoundBeforeTheMapIsReadyAreShownOnceItIs()
+        {
+            var map = AndroidSystem.Run(() =>
+            {
+                var stationsMap = new StationsMap();
+                var renderer = new StationsMapRenderer(MainActivity.Current);
+                renderer.SetElement(stationsMap);
+                stationsMap.Stations = new List<PinData> { new PinData { Station = new Station(), Position = new Position(50, 20), Color = Color.Green } };
+                return renderer.Control.Map;
+            });
+
+            ShowsAt(map, 49, 19, 51, 21, "pin");
         }
 
         [Fact]

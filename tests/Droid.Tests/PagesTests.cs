@@ -1,16 +1,24 @@
 // The app's pages reached from the main page as a user does: stations list and search, rankings, the
-// chart's sensors, the air-quality and info pages.
+// chart's sensors, the air-quality and info pages; how the main page's gauge and chart are drawn.
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Android.Content;
 using Android.Host;
 using Common.Models;
+using IxreTix.Controls;
+using IxreTix.Droid;
+using IxreTix.Droid.CustomRenderers;
 using IxreTix.Models;
 using IxreTix.Resources;
 using ObtaRen.Utils;
+using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using Bitmap = Android.Graphics.Bitmap;
+using Canvas = Android.Graphics.Canvas;
 
 namespace Droid.Tests
 {
@@ -139,6 +147,36 @@ namespace Droid.Tests
             Assert.True(AndroidSystem.WaitFor(() => Page().Contains(pm10.FullName) && Page().Contains(string.Format(Strings.NormFormat, (int)pm10.Norm))), Screen.Text());
             // Back to the sensor the chart starts with.
             DeviceFixture.Tap("[PM2.5]");
+        }
+
+        // The ovals and texts a renderer's view draws on a canvas of the given size.
+        static List<string> DrawnBy(Android.Views.View view, int width, int height)
+        {
+            var bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
+            view.Draw(new Canvas(bitmap));
+            return bitmap.Drawn;
+        }
+
+        [Fact]
+        public void GaugeRingStaysInsideItsPaddingAndChartShowsValuesSetBeforeItIsDrawn()
+        {
+            var (gauge, chart) = AndroidSystem.Run(() =>
+            {
+                var gaugeRenderer = new GaugeChartRenderer(MainActivity.Current);
+                gaugeRenderer.SetElement(new GaugeChart { Padding = new Thickness(10), BarWidth = 4, Value = 50 });
+                var chartRenderer = new LinearChartRenderer(MainActivity.Current);
+                var points = Enumerable.Range(1, 3).Select(i => new ChartPoint { Value = 10 * i, IsVisible = true }).ToArray();
+                chartRenderer.SetElement(new LinearChart { NormValue = 25, XLabels = new[] { "03:00", "04:00", "05:00" }, ChartPoints = points });
+                return (DrawnBy(gaugeRenderer, 100, 100), DrawnBy(chartRenderer.Control, 300, 170));
+            });
+
+            Assert.All(gauge.Where(op => op.StartsWith("arc ")), op =>
+            {
+                var oval = op.Split('(', ')')[1].Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                Assert.True(oval.All(v => v >= 10 && v <= 90), op);
+            });
+            Assert.Contains(chart, op => op.StartsWith("text 03:00 "));
+            Assert.DoesNotContain(chart, op => op.StartsWith($"text {Strings.NoDataOnChart} "));
         }
 
         [Fact]

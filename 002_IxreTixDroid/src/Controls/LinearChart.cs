@@ -398,7 +398,7 @@ namespace IxreTix.Droid.Controls
 
             var minimumValue = 5;
             var maximumPointValue = dataPoints.Max(x => x.Value);
-            var maxV = (int) Math.Max(minimumValue, maximumPointValue);
+            var maxV = (int) Math.Ceiling(Math.Max(minimumValue, maximumPointValue));
 
             // With a norm of 5, small readings get a tight 0-5 or 0-10 scale instead of the
             // general rounding rule.

@@ -121,8 +121,8 @@ namespace IxreTix.Droid.CustomRenderers
 
         protected override void Dispose(bool disposing)
         {
-            // Element is not null-checked here, unlike in SetColors.
-            Element.Toggled -= Element_Toggled;
+            if (Element != null)
+                Element.Toggled -= Element_Toggled;
             base.Dispose(disposing);
         }
     }

@@ -113,10 +113,9 @@ namespace IxreTix.Droid.CustomRenderers
             var x = rect.Left + Element.Padding.Left + DpToPx(Element.BarWidth);
             var y = rect.Top + Element.Padding.Top + DpToPx(Element.BarWidth);
 
-            // Only the bar width is subtracted here; the padding shifts the origin but does not
-            // shrink the size.
-            var width  = rect.Width() - DpToPx(Element.BarWidth * 2);
-            var height = rect.Height() - DpToPx(Element.BarWidth * 2);
+            // The padding shifts the origin and shrinks the size, so the ring stays inside.
+            var width  = rect.Width() - Element.Padding.HorizontalThickness - DpToPx(Element.BarWidth * 2);
+            var height = rect.Height() - Element.Padding.VerticalThickness - DpToPx(Element.BarWidth * 2);
 
             return new Rectangle((float)x, (float)y, (float)width, (float)height);
         }

@@ -28,11 +28,15 @@ namespace IxreTix.Droid.CustomRenderers
             base.OnElementChanged(e);
 
             // The native control is created once, on the first element; later element swaps reuse
-            // it.
+            // it. It gets the values the element already holds; the norm first, as the data's
+            // scale depends on it.
             if (e.OldElement == null)
             {
                 SetWillNotDraw(false);
                 SetNativeControl(new Controls.LinearChart(Context));
+                Control.SetNorm(Element.NormValue);
+                Control.SetXLabels(Element.XLabels);
+                Control.LoadData(Element.ChartPoints);
                 Invalidate();
             }
         }
@@ -41,8 +45,7 @@ namespace IxreTix.Droid.CustomRenderers
         {
             base.OnElementPropertyChanged(sender, e);
 
-            // Each property update goes straight to the native control. Values that were set
-            // before the control existed are not replayed here.
+            // Each property update goes straight to the native control.
             if (e.PropertyName == LinearChart.ChartPointsProperty.PropertyName)
             {
                 Control?.LoadData(Element.ChartPoints);

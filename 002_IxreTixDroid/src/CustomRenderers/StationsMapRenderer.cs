@@ -85,7 +85,8 @@ namespace IxreTix.Droid.CustomRenderers
         private void LoadAnnotations()
         {
             var xamarinMap = Element as StationsMap;
-            if (xamarinMap == null)
+            // Before the map is ready there is nothing to draw on; OnMapReady loads the stations then.
+            if (xamarinMap == null || NativeMap == null)
                 return;
 
             // Every reload rebuilds all markers and replaces the clustering manager.

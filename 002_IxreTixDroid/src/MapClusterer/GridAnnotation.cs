@@ -12,6 +12,8 @@ namespace IxreTix.Droid.MapClusterer
         public LatLng[] Coordinates { get; set; }
 
         private Polygon marker;
+        // One generator for all grids: new ones made within the same tick would repeat a colour.
+        private static readonly Random random = new Random();
 
         public GridAnnotation(LatLng[] coordinates)
         {
@@ -24,7 +26,6 @@ namespace IxreTix.Droid.MapClusterer
         {
             // Each add gets a new random fill at alpha 125. Next's upper bound is exclusive, so
             // each channel ranges 0..254.
-            var random = new Random();
             var polygonOption = new PolygonOptions();
             polygonOption.Add(Coordinates);
 

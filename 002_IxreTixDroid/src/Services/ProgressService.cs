@@ -12,8 +12,9 @@ namespace IxreTix.Droid.Services
     /// </summary>
     public class ProgressService : IProgressService
     {
-        private bool cancelled = false;
-        private bool showInProgress = false;
+        // Counts, not flags, so that overlapping delayed shows do not reset each other's state.
+        private int cancelled = 0;
+        private int showInProgress = 0;
 
         public void HideIndicator()
         {
@@ -41,12 +42,13 @@ namespace IxreTix.Droid.Services
         public async void ShowIndicatorWithDelay(string text, int delay, bool blocking = true)
         {
             Logger.Info("Show indicator with delay");
-            showInProgress = true;
+            showInProgress++;
+            var cancelledBefore = cancelled;
 
             try
             {
                 await Task.Delay(delay);
-                if (cancelled)
+                if (cancelled != cancelledBefore)
                     return;
 
                 var mask = blocking ? MaskType.Clear : MaskType.None;
@@ -54,10 +56,9 @@ namespace IxreTix.Droid.Services
             }
             finally
             {
-                // Both flags reset on every exit, so a cancel only affects the pending show and a
-                // later call starts clean.
-                showInProgress = false;
-                cancelled = false;
+                // A cancel affects only the shows pending when it came, so a later call starts
+                // clean.
+                showInProgress--;
             }
         }
 
@@ -65,10 +66,10 @@ namespace IxreTix.Droid.Services
         {
             // Ignored when no delayed show is pending, so a stray cancel cannot suppress a later
             // show.
-            if (showInProgress)
+            if (showInProgress > 0)
             {
                 Logger.Info("Canceled show indicator");
-                cancelled = true;
+                cancelled++;
             }
         }
     }
