@@ -28,15 +28,19 @@ namespace IxreTix.Droid.CustomRenderers
             base.OnElementChanged(e);
 
             // The native control is created once, on the first element; later element swaps reuse
-            // it. It gets the values the element already holds; the norm first, as the data's
-            // scale depends on it.
+            // it. An element that already holds points hands them over with its labels and norm
+            // (the norm first, as the scale depends on it); without points the control keeps its
+            // own empty chart.
             if (e.OldElement == null)
             {
                 SetWillNotDraw(false);
                 SetNativeControl(new Controls.LinearChart(Context));
-                Control.SetNorm(Element.NormValue);
-                Control.SetXLabels(Element.XLabels);
-                Control.LoadData(Element.ChartPoints);
+                if (Element.ChartPoints.Length > 0)
+                {
+                    Control.SetNorm(Element.NormValue);
+                    Control.SetXLabels(Element.XLabels);
+                    Control.LoadData(Element.ChartPoints);
+                }
                 Invalidate();
             }
         }
