@@ -149,7 +149,7 @@ namespace Droid.Tests
             DeviceFixture.Tap("[PM2.5]");
         }
 
-        // The ovals and texts a renderer's view draws on a canvas of the given size.
+        // The drawing operations a view makes on a canvas of the given size.
         static List<string> DrawnBy(Android.Views.View view, int width, int height)
         {
             var bitmap = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
