@@ -22,8 +22,8 @@ namespace ObtaRen.Utils
 		{
 			double lat1 = (Math.PI * baseCoordinates.Latitude) / 180;
 			double lat2 = (Math.PI * targetCoordinates.Latitude) / 180;
-			double longitude = baseCoordinates.Longitude - targetCoordinates.Longitude;
-			double theta = (Math.PI * longitude) / 180;
+			double longitudeDifference = baseCoordinates.Longitude - targetCoordinates.Longitude;
+			double theta = (Math.PI * longitudeDifference) / 180;
 
 			// Rounding can push this just past 1 for identical or very close points (or past -1 for
 			// opposite ones), so it is clamped before Acos, which would return NaN.
