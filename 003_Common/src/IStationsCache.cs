@@ -22,12 +22,12 @@ namespace Common
 
         GroupedStations LoadNextPage(GroupedStations currentStations);
         Coordinates CachedLocation { get; }
-        GroupedStations? AllStationsPages { get; }
+        GroupedStations AllStationsPages { get; }
         List<Station> AllStations { get; }
         /// <summary>
         /// Optional callback, invoked with a double when stations load.
         /// </summary>
-        Action<double>? OnLoadedStations { get; set; }
+        Action<double> OnLoadedStations { get; set; }
         StationAllData GetDefaultStation();
     }
 }

@@ -123,8 +123,7 @@ namespace Common
 
                 // The station list is a protobuf stream. Deserializing runs off the calling thread
                 // because the list may be large.
-                var stations = await Task.Run(() => Serializer.Deserialize<System.Collections.Generic.List<Station>>(response));
-                return stations;
+                return await Task.Run(() => Serializer.Deserialize<System.Collections.Generic.List<Station>>(response));
             }
             catch (System.TimeoutException)
             {
@@ -206,14 +205,10 @@ namespace Common
                 var position = await CrossGeolocator.Current.GetPositionAsync(TimeSpan.FromSeconds(5));
                 if (position == null) return null;
 
-                var currentPosition = new Coordinates(position.Latitude, position.Longitude);
-
                 var stations = await GetStations();
                 // Picks by great-circle distance; the unit does not matter for the ordering. An
                 // empty station list yields null.
-                var closest = stations?.OrderBy(x => position.CalculateDistance(new Position(x.Latitude, x.Longitude), GeolocatorUtils.DistanceUnits.Miles)).FirstOrDefault();
-
-                return closest;
+                return stations?.OrderBy(x => position.CalculateDistance(new Position(x.Latitude, x.Longitude), GeolocatorUtils.DistanceUnits.Miles)).FirstOrDefault();
             }
             catch (System.TimeoutException)
             {

@@ -27,7 +27,7 @@ namespace Common
         /// Starts as a completed task holding empty collections, so the first RefreshCacheIfNeeded
         /// can await it and then download.
         /// </summary>
-        private Task<(List<Station> _allStations, GroupedStations stations)> cacheTask = Task.FromResult((new List<Station>(), new GroupedStations()));
+        private Task<(List<Station> allStations, GroupedStations groupedStations)> cacheTask = Task.FromResult((new List<Station>(), new GroupedStations()));
 
         private string filterPhrase;
         private readonly ISmogService smogService;
@@ -47,11 +47,11 @@ namespace Common
             try
             {
                 var assembly = typeof(StationsCache).GetTypeInfo().Assembly;
-                const string testfile = "Common.Resources.DefaultStation.json";
+                const string resourceName = "Common.Resources.DefaultStation.json";
 
                 // If the resource is not found the stream is null, the reader constructor throws,
                 // and the catch returns null.
-                using (var stream = assembly.GetManifestResourceStream(testfile))
+                using (var stream = assembly.GetManifestResourceStream(resourceName))
                 using (var reader = new StreamReader(stream))
                 {
                     return JsonConvert.DeserializeObject<StationAllData>(reader.ReadToEnd());
@@ -239,12 +239,12 @@ namespace Common
 
                     // The priority change is undone in finally because pool threads are reused.
                     thread.Priority = ThreadPriority.Highest;
-                    var _allStations = await smogService.GetStations();
+                    var allStations = await smogService.GetStations();
 
-                    if (_allStations == null || !_allStations.Any())
-                        return ((List<Station>)null, (GroupedStations)null);
+                    if (allStations == null || !allStations.Any())
+                        return (null, null);
 
-                    var sortedStations = SortByLocation(_allStations);
+                    var sortedStations = SortByLocation(allStations);
                     // Distances are set first with any old position; a new GPS fix then re-sorts
                     // everything.
                     sortedStations = await GetGpsLocationAndSort(sortedStations);
@@ -252,7 +252,7 @@ namespace Common
                     sw.Stop();
                     Logger.Info($"Get stations took {sw.Elapsed.TotalSeconds:F2}s");
                     OnLoadedStations?.Invoke(sw.Elapsed.TotalSeconds);
-                    return (_allStations, sortedStations);
+                    return (allStations, sortedStations);
                 }
                 finally
                 {
@@ -334,7 +334,7 @@ namespace Common
         /// Lower ranks first: names starting with the phrase rank by how many characters are left,
         /// and all other names get 100.
         /// </summary>
-        private static int OrderBySerachPhrase(string cityName, string searchPhrase)
+        private static int OrderBySearchPhrase(string cityName, string searchPhrase)
         {
             cityName = cityName.ToLower().Trim().RemoveDiacritics();
 
@@ -367,7 +367,7 @@ namespace Common
                 var phrase = searchPhrase.Trim().ToLower().RemoveDiacritics();
 
                 grouped = grouped
-                    .OrderBy(x => OrderBySerachPhrase(x.Key, phrase))
+                    .OrderBy(x => OrderBySearchPhrase(x.Key, phrase))
                     .ThenBy(x => x.Min(y => y.Distance))
                     .ThenBy(x => x.FirstOrDefault()?.Country)
                     .ThenBy(x => x.FirstOrDefault()?.City.Name);

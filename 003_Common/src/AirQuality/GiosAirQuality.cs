@@ -42,13 +42,11 @@ namespace Common.AirQuality
                 return (DateTime.UtcNow.ToEpoch(), -1);
             }
 
-            var lastReadingDate = latestReadingDate.Value;
-
             var aqi = readings
                           ?.Where(x => latestReadingDate.Value - x.Timestamp <= 75 * 60)
                           .SafeMax(x => (int?) IndexFor(x.Name, x.Value)) ?? -1;
 
-            return (lastReadingDate, aqi);
+            return (latestReadingDate.Value, aqi);
         }
 
         /// <summary>

@@ -40,17 +40,17 @@ namespace Common.AirQuality
                 return -1;
             }
 
-            var a = value.Value / norm.Value * 100;
+            var percentOfNorm = value.Value / norm.Value * 100;
 
-            if (a < 0)
+            if (percentOfNorm < 0)
             {
                 return -1;
             }
-            if (a <= 50) return 0;
-            if (a <= 100) return 1;
-            if (a <= 150) return 2;
-            if (a <= 200) return 3;
-            if (a <= 300) return 4;
+            if (percentOfNorm <= 50) return 0;
+            if (percentOfNorm <= 100) return 1;
+            if (percentOfNorm <= 150) return 2;
+            if (percentOfNorm <= 200) return 3;
+            if (percentOfNorm <= 300) return 4;
             return 5;
         }
     }

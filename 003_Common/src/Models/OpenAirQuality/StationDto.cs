@@ -29,7 +29,7 @@ namespace Common.Models.OpenAirQuality
 			return Measurements?
 				.Where(x => x.Parameter?.ToLowerInvariant() == param && x.Value > 0 &&
 				            x.LastUpdated.HasValue)
-				.OrderByDescending(x => x.LastUpdated!.Value).FirstOrDefault();
+				.OrderByDescending(x => x.LastUpdated.Value).FirstOrDefault();
 		}
 
 		public string GetSource() => Measurements?.FirstOrDefault(y => !string.IsNullOrWhiteSpace(y.SourceName))
