@@ -8,13 +8,12 @@ namespace IxreTix.Cells
         {
             // Row height and line height are both 1 unit, so the row shows nothing but the line.
             Height = 1;
-            var separatorView = new Grid
+            View = new Grid
             {
                 HeightRequest = 1,
                 BackgroundColor = Color.FromHex("#E0E0E0"),
                 VerticalOptions = LayoutOptions.End
             };
-            View = separatorView;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace IxreTix.Controls
 		public static readonly BindableProperty TitleProperty = BindableProperty.Create(nameof(Title), typeof(string), typeof(SingleMeasureView));
 		public static readonly BindableProperty NormProperty = BindableProperty.Create(nameof(Norm), typeof(string), typeof(SingleMeasureView));
 		public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(string), typeof(SingleMeasureView));
-		public static readonly BindableProperty ValueColoreProperty = BindableProperty.Create(nameof(ValueColor), typeof(Color), typeof(SingleMeasureView), Color.White);
+		public static readonly BindableProperty ValueColorProperty = BindableProperty.Create(nameof(ValueColor), typeof(Color), typeof(SingleMeasureView), Color.White);
 
 		public string Title
 		{
@@ -56,13 +56,13 @@ namespace IxreTix.Controls
 
 		public Color ValueColor
 		{
-			get => (Color) GetValue(ValueColoreProperty);
+			get => (Color) GetValue(ValueColorProperty);
 			set
 			{
 				if (ValueColor == value)
 					return;
 
-				SetValue(ValueColoreProperty, value);
+				SetValue(ValueColorProperty, value);
 				OnPropertyChanged(nameof(ValueColor));
 			}
 		}

@@ -63,14 +63,14 @@ namespace IxreTix.Views
 
             // 5/21 of page height, matching the 5*:16* row split; 240 matches the tablet Android
             // header row height.
-            var realGaugePlaceholder = Device.Idiom == TargetIdiom.Tablet
+            var headerRowHeight = Device.Idiom == TargetIdiom.Tablet
                 ? 240d
-                : 0.23809523809523808 * height;
+                : 5d / 21 * height;
 
             androidHeader.HeightRequest = factoryHeight;
             // Negative top margin keeps the image bottom at the header row's bottom; e.g. width
             // 400, height 700 gives 250 tall, margin about -83.
-            androidHeader.Margin = new Thickness(0, realGaugePlaceholder - factoryHeight, 0, 0);
+            androidHeader.Margin = new Thickness(0, headerRowHeight - factoryHeight, 0, 0);
         }
     }
 }
