@@ -145,9 +145,9 @@ namespace IxreTix.Droid
                 Logger.Error(source, exception);
                 Crashlytics.Crashlytics.LogException(Java.Lang.Throwable.FromException(exception));
             }
-            catch (Exception x)
+            catch (Exception ex)
             {
-                Logger.Debug($"Failed to catch error {x}");
+                Logger.Debug($"Failed to catch error {ex}");
             }
             // Reached after logging, or after logging failed, but not in the swallowed case, which
             // returns earlier.
@@ -177,7 +177,7 @@ namespace IxreTix.Droid
             // AppTriggered marks updates sent from here.
             var intent = new Intent(this, widgetType);
             intent.SetAction(AppWidgetManager.ActionAppwidgetUpdate);
-            intent.PutExtra("appWidgetIds", widgetsIds);
+            intent.PutExtra(AppWidgetManager.ExtraAppwidgetIds, widgetsIds);
             intent.PutExtra("AppTriggered", true);
             SendBroadcast(intent);
         }
@@ -186,20 +186,20 @@ namespace IxreTix.Droid
         {
             try
             {
-                var c = new ThaiBuddhistCalendar();
-                var c2 = new HijriCalendar();
-                var c3 = new HebrewCalendar();
-                var c4 = new JulianCalendar();
-                var c5 = new KoreanCalendar();
-                var c6 = new TaiwanCalendar();
-                var c7 = new PersianCalendar();
-                var c8 = new JapaneseCalendar();
-                var c9 = new UmAlQuraCalendar();
-                var c10 = new ChineseLunisolarCalendar();
-                var c11 = new KoreanLunisolarCalendar();
-                var c12 = new TaiwanLunisolarCalendar();
-                var c13 = new JapaneseLunisolarCalendar();
-                var c14 = new GregorianCalendar();
+                new ThaiBuddhistCalendar();
+                new HijriCalendar();
+                new HebrewCalendar();
+                new JulianCalendar();
+                new KoreanCalendar();
+                new TaiwanCalendar();
+                new PersianCalendar();
+                new JapaneseCalendar();
+                new UmAlQuraCalendar();
+                new ChineseLunisolarCalendar();
+                new KoreanLunisolarCalendar();
+                new TaiwanLunisolarCalendar();
+                new JapaneseLunisolarCalendar();
+                new GregorianCalendar();
             }
             catch
             {

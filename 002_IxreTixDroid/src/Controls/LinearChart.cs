@@ -20,7 +20,7 @@ namespace IxreTix.Droid.Controls
     /// </summary>
     public class LinearChart : View
     {
-        private const int NumberOfHorizontaLines = 6;
+        private const int NumberOfHorizontalLines = 6;
         private const float AnimationDuration = 0.6f;
         private const int DefaultMaxValue = 100;
         private static readonly Color separatorColor = AdjustAlpha(Color.LightGray, 0.2f);
@@ -31,7 +31,7 @@ namespace IxreTix.Droid.Controls
 
         private static readonly Color lineColor = new Color(9, 150, 165);
         private static readonly Color normLineColor = AdjustAlpha(Color.Orange, 0.5f);
-        private static readonly Color pointColor = new Color(248, 248, 248, (int) (137));
+        private static readonly Color pointColor = new Color(248, 248, 248, 137);
         private static readonly Color selectedPointColor = new Color(58, 164, 188);
         private static readonly Color tooltipColor = AdjustAlpha(Color.Black, 0.55f);
 
@@ -61,12 +61,12 @@ namespace IxreTix.Droid.Controls
         private readonly float rightMargin;
         private readonly float xAxisSpacing;
         private readonly float yAxisSpacing;
-        private readonly Rect[] yLabelSize = new Rect[NumberOfHorizontaLines];
+        private readonly Rect[] yLabelSize = new Rect[NumberOfHorizontalLines];
 
         // Data
-        private IxreTix.Droid.Models.NativeChartPoint[] chartPoints = new IxreTix.Droid.Models.NativeChartPoint[0];
-        private IxreTix.Models.ChartPoint[] dataPoints = new ChartPoint[0];
-        private IxreTix.Models.ChartPoint[] originalPoints = new ChartPoint[0];
+        private NativeChartPoint[] chartPoints = new NativeChartPoint[0];
+        private ChartPoint[] dataPoints = new ChartPoint[0];
+        private ChartPoint[] originalPoints = new ChartPoint[0];
         private Paint axisTextPaint;
         private Canvas canvas;
         private Paint horizontalLinePaint;
@@ -223,10 +223,8 @@ namespace IxreTix.Droid.Controls
             // bottom at y=240 gives a start at y=140.
             var max = minPointY + (gradientRect.Bottom - minPointY) / 2f;
             
-            var shader = new LinearGradient(0, max, 0, gradientRect.Bottom, topGradientColor, backgroundColor,
+            return new LinearGradient(0, max, 0, gradientRect.Bottom, topGradientColor, backgroundColor,
                 Shader.TileMode.Clamp);
-
-            return shader;
         }
 
         private void DrawPoints()
@@ -253,9 +251,9 @@ namespace IxreTix.Droid.Controls
             var path = new Path();
             // Value step between gridlines; with 6 lines there are 5 intervals, e.g. maxValue 50
             // gives labels 0, 10, 20, 30, 40, 50.
-            var oneValue = maxValue / (NumberOfHorizontaLines - 1);
+            var oneValue = maxValue / (NumberOfHorizontalLines - 1);
 
-            for (var i = 0; i < NumberOfHorizontaLines; i++)
+            for (var i = 0; i < NumberOfHorizontalLines; i++)
             {
                 path.MoveTo(startXLine, start);
                 path.LineTo(rect.Width() - rightMargin, start);
@@ -307,7 +305,7 @@ namespace IxreTix.Droid.Controls
             var startY = GetStartY(rect);
             var availableHeight = GetAvailableHeight(rect);
 
-            var normValueHeight = availableHeight * ((double) norm / maxValue);
+            var normValueHeight = availableHeight * (norm / maxValue);
 
             var path = new Path();
             var y = startY - (int) normValueHeight;
@@ -322,12 +320,12 @@ namespace IxreTix.Droid.Controls
             canvas.DrawColor(backgroundColor);
         }
 
-        private IxreTix.Droid.Models.NativeChartPoint[] GetNormalizedPoints(Rect rect, ChartPoint[] points)
+        private NativeChartPoint[] GetNormalizedPoints(Rect rect, ChartPoint[] points)
         {
             if (!points.Any())
-                return new IxreTix.Droid.Models.NativeChartPoint[0];
+                return new NativeChartPoint[0];
 
-            var normalizedPoints = new IxreTix.Droid.Models.NativeChartPoint[points.Length];
+            var normalizedPoints = new NativeChartPoint[points.Length];
             var availableHeight = GetAvailableHeight(rect);
             var horizontalSpacing = GetHorizontalSpacing(rect, points.Length);
             var startX = GetStartX();
@@ -335,7 +333,7 @@ namespace IxreTix.Droid.Controls
 
             for (var index = 0; index < points.Length; index++)
             {
-                normalizedPoints[index] = new IxreTix.Droid.Models.NativeChartPoint(points[index]);
+                normalizedPoints[index] = new NativeChartPoint(points[index]);
 
                 // Values are scaled against maxValue, so a value equal to maxValue lands on the
                 // top gridline. E.g. height 200 px, maxValue 50, value 20 gives 80 px above the
@@ -352,8 +350,7 @@ namespace IxreTix.Droid.Controls
 
         private float GetStartX()
         {
-            var startX = maxValueSize.Width() + 10 * dpi + yAxisSpacing;
-            return startX;
+            return maxValueSize.Width() + 10 * dpi + yAxisSpacing;
         }
 
         private float GetStartY(Rect rect)
@@ -380,15 +377,13 @@ namespace IxreTix.Droid.Controls
 
             var startX = GetStartX();
 
-            var horizontalSpacing = (rect.Width() - rightMargin - startX) / (numberOfPoints - 1);
-            return horizontalSpacing;
+            return (rect.Width() - rightMargin - startX) / (numberOfPoints - 1);
         }
 
         private float GetVerticalSpacing(Rect rect)
         {
             var availableHeight = GetAvailableHeight(rect);
-            var verticalSpacing = availableHeight / (NumberOfHorizontaLines - 1);
-            return verticalSpacing;
+            return availableHeight / (NumberOfHorizontalLines - 1);
         }
 
         private double GetMaxValue()
@@ -410,7 +405,7 @@ namespace IxreTix.Droid.Controls
 
             // Rounds up to a multiple of 25 (5 × 5 intervals) so every gridline label is a whole
             // multiple of 5. E.g. a max of 37 becomes 50, and 5 becomes 25.
-            while (maxV % minimumValue != 0 || (maxV / minimumValue) % (NumberOfHorizontaLines - 1) != 0)
+            while (maxV % minimumValue != 0 || (maxV / minimumValue) % (NumberOfHorizontalLines - 1) != 0)
                 maxV++;
 
             return maxV;
@@ -440,8 +435,7 @@ namespace IxreTix.Droid.Controls
             GetDrawingRect(textBounds);
             paint.GetTextBounds(text, 0, text.Length, textBounds);
 
-            var rect = new Rect(0, 0, Math.Abs(textBounds.Width()), Math.Abs(textBounds.Height()));
-            return rect;
+            return new Rect(0, 0, Math.Abs(textBounds.Width()), Math.Abs(textBounds.Height()));
         }
 
         private Path GetGradientPath(Rect rect, Path path)
@@ -465,8 +459,8 @@ namespace IxreTix.Droid.Controls
 
         private void CalculateYLabelSize()
         {
-            var oneValue = maxValue / (NumberOfHorizontaLines - 1);
-            for (var i = 0; i < NumberOfHorizontaLines; i++)
+            var oneValue = maxValue / (NumberOfHorizontalLines - 1);
+            for (var i = 0; i < NumberOfHorizontalLines; i++)
             {
                 var value = ((int) (i * oneValue)).ToString();
                 yLabelSize[i] = CalculateTextSize(axisTextPaint, value);
@@ -640,7 +634,7 @@ namespace IxreTix.Droid.Controls
             canvas.Restore();
         }
 
-        private RectF GetTooltipPosition(Rect rect, IxreTix.Droid.Models.NativeChartPoint chartPoint, float textWidth, float textHeight)
+        private RectF GetTooltipPosition(Rect rect, NativeChartPoint chartPoint, float textWidth, float textHeight)
         {
             var y = chartPoint.Point.Y - textHeight - TooltipMargin;
 
@@ -654,8 +648,7 @@ namespace IxreTix.Droid.Controls
             // overlap.
             x = Math.Max(GetStartX(), x);
 
-            var position = new RectF(x, y, x + textWidth, y + textHeight);
-            return position;
+            return new RectF(x, y, x + textWidth, y + textHeight);
         }
 
         private void AnimateChart()
@@ -706,12 +699,12 @@ namespace IxreTix.Droid.Controls
         {
             // Scales only the existing alpha, e.g. an opaque colour with factor 0.5 gets alpha
             // 128.
-            int alpha = (int) Math.Round(Color.GetAlphaComponent((int) color) * factor);
-            int red = Color.GetRedComponent((int) color);
-            int green = Color.GetGreenComponent((int) color);
-            int blue = Color.GetBlueComponent((int) color);
+            int alpha = (int) Math.Round(Color.GetAlphaComponent(color) * factor);
+            int red = Color.GetRedComponent(color);
+            int green = Color.GetGreenComponent(color);
+            int blue = Color.GetBlueComponent(color);
 
-            return new Color((int) Color.Argb(alpha, red, green, blue));
+            return new Color(Color.Argb(alpha, red, green, blue));
         }
     }
 }

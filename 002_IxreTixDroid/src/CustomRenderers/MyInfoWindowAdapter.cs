@@ -43,17 +43,17 @@ namespace IxreTix.Droid.CustomRenderers
             renderer.MarkerToStation[marker.Id].IsSelected = true;
 
             View view = LayoutInflater.FromContext(context).Inflate(Resource.Layout.CustomMapInfo, null);
-            var  pin  = renderer.MarkerToStation[marker.Id].PinData.Station;
+            var station = renderer.MarkerToStation[marker.Id].PinData.Station;
 
-            var distFromCity = pin.FormattedCity;
+            var city = station.FormattedCity;
 
-            view.FindViewById<TextView>(Resource.Id.AQVal).SetText(pin.CurrentAirQuality(), TextView.BufferType.Editable);
+            view.FindViewById<TextView>(Resource.Id.AQVal).SetText(station.CurrentAirQuality(), TextView.BufferType.Editable);
             view.FindViewById<TextView>(Resource.Id.AQVal)
-                .SetTextColor(ColorHelper.ColorForAirQuality(pin.CurrentAirQualityIndex()).ToAndroid());
-            view.FindViewById<TextView>(Resource.Id.City).SetText(distFromCity, TextView.BufferType.Editable);
-            view.FindViewById<TextView>(Resource.Id.Address).SetText(pin.Name, TextView.BufferType.Editable);
-            view.FindViewById<TextView>(Resource.Id.Time).SetText(pin.Timestamp.ToDayWithHour(), TextView.BufferType.Editable);
-            view.FindViewById<TextView>(Resource.Id.Sensors).SetText(pin.SensorsList, TextView.BufferType.Editable);
+                .SetTextColor(ColorHelper.ColorForAirQuality(station.CurrentAirQualityIndex()).ToAndroid());
+            view.FindViewById<TextView>(Resource.Id.City).SetText(city, TextView.BufferType.Editable);
+            view.FindViewById<TextView>(Resource.Id.Address).SetText(station.Name, TextView.BufferType.Editable);
+            view.FindViewById<TextView>(Resource.Id.Time).SetText(station.Timestamp.ToDayWithHour(), TextView.BufferType.Editable);
+            view.FindViewById<TextView>(Resource.Id.Sensors).SetText(station.SensorsList, TextView.BufferType.Editable);
 
             return view;
         }

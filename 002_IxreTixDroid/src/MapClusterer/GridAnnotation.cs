@@ -11,7 +11,7 @@ namespace IxreTix.Droid.MapClusterer
         public LatLng Coordinate { get; }
         public LatLng[] Coordinates { get; set; }
 
-        private Polygon marker;
+        private Polygon polygon;
         // One generator for all grids: new ones made within the same tick would repeat a colour.
         private static readonly Random random = new Random();
 
@@ -29,14 +29,14 @@ namespace IxreTix.Droid.MapClusterer
             var polygonOption = new PolygonOptions();
             polygonOption.Add(Coordinates);
 
-            marker = map.AddPolygon(polygonOption);
-            marker.FillColor = new Color(random.Next(0, 255), random.Next(0, 255), random.Next(0, 255), 125);
+            polygon = map.AddPolygon(polygonOption);
+            polygon.FillColor = new Color(random.Next(0, 255), random.Next(0, 255), random.Next(0, 255), 125);
         }
 
         public void Remove()
         {
             // Valid only after AddTo has set the polygon.
-            marker.Remove();
+            polygon.Remove();
         }
 
         public override bool Equals(object obj)

@@ -46,23 +46,23 @@ namespace IxreTix.Droid.Widget
                     ? new Color(49, 49, 49)
                     : FixColor(IxreTix.Helpers.ColorHelper.SensorToColor(sensor.Name, sensor.Value, sensor.Norm));
 
-                var remoteViews = new RemoteViews(currentContext.PackageName, Resource.Layout.LargeWidgetListRow);
-                remoteViews.SetTextViewText(Resource.Id.WidgetName, sensor.Name);
-                remoteViews.SetTextViewText(Resource.Id.WidgetValue, TextHelpers.GetValueString(sensor));
-                remoteViews.SetTextColor(Resource.Id.WidgetValue, valueColor);
+                var layout = new RemoteViews(currentContext.PackageName, Resource.Layout.LargeWidgetListRow);
+                layout.SetTextViewText(Resource.Id.WidgetName, sensor.Name);
+                layout.SetTextViewText(Resource.Id.WidgetValue, TextHelpers.GetValueString(sensor));
+                layout.SetTextColor(Resource.Id.WidgetValue, valueColor);
 
-                var remoteViews2 = new RemoteViews(currentContext.PackageName, Resource.Layout.LargeWidgetSpace);
+                var space = new RemoteViews(currentContext.PackageName, Resource.Layout.LargeWidgetSpace);
 
-                this.remoteViews.AddView(Resource.Id.WidgetLargeList, remoteViews2);
-                this.remoteViews.AddView(Resource.Id.WidgetLargeList, remoteViews);
+                this.remoteViews.AddView(Resource.Id.WidgetLargeList, space);
+                this.remoteViews.AddView(Resource.Id.WidgetLargeList, layout);
                 counter++;
             }
 
             // Trailing spacer after the last row, added only when there is at least one sensor.
             if (stationData.Data.Count > 0)
             {
-                var remoteViews2 = new RemoteViews(currentContext.PackageName, Resource.Layout.LargeWidgetSpace);
-                this.remoteViews.AddView(Resource.Id.WidgetLargeList, remoteViews2);
+                var space = new RemoteViews(currentContext.PackageName, Resource.Layout.LargeWidgetSpace);
+                this.remoteViews.AddView(Resource.Id.WidgetLargeList, space);
             }
 
             // Yellow-coloured air quality text is left in its original case; all other levels are

@@ -30,7 +30,7 @@ namespace IxreTix.Droid.Widget
         /// <summary>
         /// Static so the service is shared by every widget instance and broadcast in the process.
         /// </summary>
-        protected static readonly Common.ISmogService stationsCache = new Common.OpenAirQualityService();
+        protected static readonly Common.ISmogService smogService = new Common.OpenAirQualityService();
         /// <summary>
         /// Set per broadcast in OnReceive; instance fields are reused across calls, so it must be
         /// reassigned before each update.
@@ -163,7 +163,7 @@ namespace IxreTix.Droid.Widget
                 return;
             }
 
-            var stationData = await stationsCache.GetAllData(station);
+            var stationData = await smogService.GetAllData(station);
 
             // Empty results leave the saved data untouched and show the error view.
             if (stationData?.Data == null || !stationData.Data.Any())
@@ -179,7 +179,7 @@ namespace IxreTix.Droid.Widget
 
         private async System.Threading.Tasks.Task RefreshStationUsingGps(Common.Models.Station currentStation, ISettingsService settingsService, int height)
         {
-            var station = await stationsCache.GetClosestStation();
+            var station = await smogService.GetClosestStation();
 
             if (station != null)
             {
