@@ -40,7 +40,7 @@ namespace IxreTix.Droid.CustomRenderers
                 var drawable = new ShapeDrawable(new RectShape());
                 drawable.Paint.Color = Color.FromRgba(0, 0, 0, 70).ToAndroid();
                 drawable.SetIntrinsicWidth(6);
-                method.Invoke(scrollBar, (Java.Lang.Object)drawable);
+                method.Invoke(scrollBar, drawable);
             }
             catch { ObtaRen.Utils.Logger.Debug("Could not set scrollview scrollbar color"); }
         }

@@ -69,7 +69,7 @@ namespace IxreTix.Droid.CustomRenderers
                 // Alpha 70 out of 255 gives a thumb that is about 27% opaque black.
                 drawable.Paint.Color = Color.FromRgba(0, 0, 0, 70).ToAndroid();
                 drawable.SetIntrinsicWidth(6);
-                method.Invoke(scrollBar, (Java.Lang.Object)drawable);
+                method.Invoke(scrollBar, drawable);
             }
             catch { ObtaRen.Utils.Logger.Debug("Could not set tableview scrollbar color"); }
         }

@@ -161,7 +161,7 @@ namespace IxreTix.Droid.CustomRenderers
         /// </summary>
         public static int DpToPx(float dp)
         {
-            var displayMetrics = (MainActivity.Current).Resources.DisplayMetrics;
+            var displayMetrics = MainActivity.Current.Resources.DisplayMetrics;
             return (int)(dp * displayMetrics.Density);
         }
     }

@@ -227,7 +227,7 @@ namespace IxreTix.Droid.CustomRenderers
                     requestPermissionResults[Permission.LocationWhenInUse] == PermissionStatus.Granted;
 
                 // we are using our custom location button
-                (NativeMap).UiSettings.MyLocationButtonEnabled = false;
+                NativeMap.UiSettings.MyLocationButtonEnabled = false;
                 Logger.Info($"User location on map = {Element.IsShowingUser}");
             }
             catch (Exception e)

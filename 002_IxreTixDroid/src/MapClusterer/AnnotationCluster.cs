@@ -61,71 +61,70 @@ namespace IxreTix.Droid.MapClusterer
         private const double ScaleFactorAlpha = 0.3;
         private const double ScaleFactorBeta = 0.4;
 
-        private global::Android.Graphics.Color GetColor()
+        private Android.Graphics.Color GetColor()
         {
             var annotations = Annotations.OfType<StationAnnotation>();
             // Rounding goes to the nearest even number on ties: 2.5 gives 2 and 2.6 gives 3.
             var averageQuality = (int)Math.Round(annotations.Average(x => x.PinData.AirQuality));
-            var color = ColorExtensions.ToAndroid(ColorHelper.ColorForAirQuality(averageQuality));
-            return color;
+            return ColorHelper.ColorForAirQuality(averageQuality).ToAndroid();
         }
 
-        private BitmapDescriptor GetCircle(global::Android.Graphics.Color color)
+        private BitmapDescriptor GetCircle(Android.Graphics.Color color)
         {
             var density = MainActivity.Current.Resources.DisplayMetrics.Density;
             // The value is the bitmap side. For 10 points at density 2: 44 × 2 × 0.68 ≈ 59 px.
-            var radius = (int)(44 * density * ScaledValueForValue(Annotations.Count));
-            var circleBitmap = global::Android.Graphics.Bitmap.CreateBitmap(radius, radius,
-                                                                            global::Android.Graphics.Bitmap.Config.Argb8888);
-            using var canvas = new global::Android.Graphics.Canvas(circleBitmap);
+            var size = (int)(44 * density * ScaledValueForValue(Annotations.Count));
+            var circleBitmap = Android.Graphics.Bitmap.CreateBitmap(size, size,
+                                                                    Android.Graphics.Bitmap.Config.Argb8888);
+            using var canvas = new Android.Graphics.Canvas(circleBitmap);
 
-            var circlePaint = new global::Android.Graphics.Paint
+            var circlePaint = new Android.Graphics.Paint
             {
                 Dither = true,
                 Color = color,
                 AntiAlias = true
             };
-            circlePaint.SetStyle(global::Android.Graphics.Paint.Style.Fill);
-            canvas.DrawCircle(radius / 2f, radius / 2f, radius / 2f, circlePaint);
+            circlePaint.SetStyle(Android.Graphics.Paint.Style.Fill);
+            canvas.DrawCircle(size / 2f, size / 2f, size / 2f, circlePaint);
 
-            var borderPaint = new global::Android.Graphics.Paint
+            var borderPaint = new Android.Graphics.Paint
             {
                 Dither = true,
                 Color = Xamarin.Forms.Color.White.MultiplyAlpha(0.25).ToAndroid(),
                 StrokeWidth = 3.5f * density,
                 AntiAlias = true
             };
-            borderPaint.SetStyle(global::Android.Graphics.Paint.Style.Stroke);
+            borderPaint.SetStyle(Android.Graphics.Paint.Style.Stroke);
             // A stroke is centred on its path, so shrinking the circle by half the width keeps the
             // ring inside the bitmap.
-            canvas.DrawCircle(radius / 2f, radius / 2f, radius / 2f - borderPaint.StrokeWidth / 2, borderPaint);
+            canvas.DrawCircle(size / 2f, size / 2f, size / 2f - borderPaint.StrokeWidth / 2, borderPaint);
 
-            var circleBorderPaint = new global::Android.Graphics.Paint
+            var circleBorderPaint = new Android.Graphics.Paint
             {
                 Dither = true,
-                Color = global::Android.Graphics.Color.White,
+                Color = Android.Graphics.Color.White,
                 StrokeWidth = 2.5f * density,
                 AntiAlias = true
             };
-            circleBorderPaint.SetStyle(global::Android.Graphics.Paint.Style.Stroke);
+            circleBorderPaint.SetStyle(Android.Graphics.Paint.Style.Stroke);
             // Drawn over the translucent ring, this narrower white ring covers its outer 2.5 dp
             // and leaves 1 dp translucent inside.
-            canvas.DrawCircle(radius / 2f, radius / 2f, radius / 2f - circleBorderPaint.StrokeWidth / 2, circleBorderPaint);
+            canvas.DrawCircle(size / 2f, size / 2f, size / 2f - circleBorderPaint.StrokeWidth / 2, circleBorderPaint);
 
-            var textPaint = new global::Android.Graphics.Paint
+            var textPaint = new Android.Graphics.Paint
             {
                 Dither = true,
-                Color = global::Android.Graphics.Color.White,
+                Color = Android.Graphics.Color.White,
                 TextSize = 12 * density,
-                TextAlign = global::Android.Graphics.Paint.Align.Center,
+                TextAlign = Android.Graphics.Paint.Align.Center,
                 AntiAlias = true
             };
-            textPaint.SetTypeface(global::Android.Graphics.Typeface.Create("Arial", global::Android.Graphics.TypefaceStyle.Bold));
+            textPaint.SetTypeface(Android.Graphics.Typeface.Create("Arial", Android.Graphics.TypefaceStyle.Bold));
 
             // Ascent is negative, so with ascent −28 and descent 7 the baseline sits 10.5 px below
             // the centre, which centres the text.
-            var yPosition = (int)((radius / 2f) - ((textPaint.Descent() + textPaint.Ascent()) / 2));
-            canvas.DrawText(Annotations.Count.ToString(), radius / 2f, yPosition, textPaint);
+            var yPosition = (int)((size / 2f) - ((textPaint.Descent() + textPaint.Ascent()) / 2));
+            canvas.DrawText(Annotations.Count.ToString(), size / 2f, yPosition, textPaint);
 
             return BitmapDescriptorFactory.FromBitmap(circleBitmap);
         }

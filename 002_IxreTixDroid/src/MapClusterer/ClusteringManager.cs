@@ -240,8 +240,7 @@ namespace IxreTix.Droid.MapClusterer
                 angle += 360;
             }
 
-            var zoomLevel = Math.Log(mapWidth * 360 / angle / tileSize) / 0.693f;
-            return zoomLevel;
+            return Math.Log(mapWidth * 360 / angle / tileSize) / 0.693f;
         }
     }
 

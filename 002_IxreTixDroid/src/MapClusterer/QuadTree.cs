@@ -33,7 +33,7 @@ namespace IxreTix.Droid.MapClusterer
 
             // A node keeps its first 8 points even after subdividing; later points go only to
             // children, so inner nodes hold data too.
-            if (toNode.Count < 8)
+            if (toNode.Count < Consts.kNodeCapacity)
             {
                 toNode.Annotations.Add(annotation);
                 toNode.Count++;

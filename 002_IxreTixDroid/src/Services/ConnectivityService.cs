@@ -15,10 +15,8 @@ namespace IxreTix.Droid.Services
             {
                 // True only when both fine and coarse location are granted; needs
                 // MainActivity.Current to be set.
-                var result = ContextCompat.CheckSelfPermission(MainActivity.Current, Android.Manifest.Permission.AccessFineLocation) == Android.Content.PM.Permission.Granted
-                             && ContextCompat.CheckSelfPermission(MainActivity.Current, Android.Manifest.Permission.AccessCoarseLocation) == Android.Content.PM.Permission.Granted;
-
-                return result;
+                return ContextCompat.CheckSelfPermission(MainActivity.Current, Android.Manifest.Permission.AccessFineLocation) == Android.Content.PM.Permission.Granted
+                       && ContextCompat.CheckSelfPermission(MainActivity.Current, Android.Manifest.Permission.AccessCoarseLocation) == Android.Content.PM.Permission.Granted;
             }
         }
 
@@ -27,8 +25,7 @@ namespace IxreTix.Droid.Services
             get
             {
                 var context = Application.Context;
-                var service = "connectivity";
-                using (var connectivityManager = (ConnectivityManager)context.GetSystemService(service))
+                using (var connectivityManager = (ConnectivityManager)context.GetSystemService(Android.Content.Context.ConnectivityService))
                 {
                     // A null active network counts as offline.
                     return connectivityManager.ActiveNetworkInfo?.IsConnected ?? false;

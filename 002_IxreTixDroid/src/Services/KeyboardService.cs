@@ -25,8 +25,7 @@ namespace IxreTix.Droid.Services
             view.GetWindowVisibleDisplayFrame(r);
             // Height hidden below the visible frame, in dp. On a screen of 1920 px, with the frame
             // bottom at 1200 and density 3, this gives 240 dp.
-            var height = ConvertPixelsToDp(MainActivity.Current.Resources.DisplayMetrics.HeightPixels - r.Bottom);
-            return height;
+            return ConvertPixelsToDp(MainActivity.Current.Resources.DisplayMetrics.HeightPixels - r.Bottom);
         }
 
         public void AddGlobalListener()
@@ -53,8 +52,7 @@ namespace IxreTix.Droid.Services
 
         private static int ConvertPixelsToDp(float pixelValue)
         {
-            var dp = (int)(pixelValue / MainActivity.Current.Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / MainActivity.Current.Resources.DisplayMetrics.Density);
         }
     }
 
