@@ -25,8 +25,8 @@ namespace IxreTix.Droid
             Forms.Init(this, bundle);
             LoadApplication(new App(new AndroidInitializer()));
 
-            MessagingCenter.Subscribe<object>(this, "WhiteStatusBar", x => Window.SetStatusBarColor(Android.Graphics.Color.White));
-            MessagingCenter.Subscribe<object>(this, "BlackStatusBar", x => Window.SetStatusBarColor(Android.Graphics.Color.Black));
+            MessagingCenter.Subscribe<object>(this, NotificationsKey.WhiteStatusBar, x => Window.SetStatusBarColor(Android.Graphics.Color.White));
+            MessagingCenter.Subscribe<object>(this, NotificationsKey.BlackStatusBar, x => Window.SetStatusBarColor(Android.Graphics.Color.Black));
             ((App)Xamarin.Forms.Application.Current).IocContainer.Resolve<IKeyboardService>().AddGlobalListener();
 
             var notificationsHelper = new NotificationsHelper(this);
@@ -38,14 +38,14 @@ namespace IxreTix.Droid
         protected override void OnResume()
         {
             base.OnResume();
-            MessagingCenter.Send<object>(this, "OnActivated");
+            MessagingCenter.Send<object>(this, NotificationsKey.OnActivated);
         }
 
         protected override void OnDestroy()
         {
-            MessagingCenter.Send<object>(this, "OnDestroyed");
-            MessagingCenter.Unsubscribe<object>(this, "WhiteStatusBar");
-            MessagingCenter.Unsubscribe<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.OnDestroyed);
+            MessagingCenter.Unsubscribe<object>(this, NotificationsKey.WhiteStatusBar);
+            MessagingCenter.Unsubscribe<object>(this, NotificationsKey.BlackStatusBar);
             base.OnDestroy();
         }
 

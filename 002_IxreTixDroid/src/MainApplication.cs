@@ -45,9 +45,9 @@ namespace IxreTix.Droid
             AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
 
             // Both messages refresh every widget type; the sender and payload are ignored.
-            MessagingCenter.Subscribe<object, bool>(this, "WidgetUpdated",
+            MessagingCenter.Subscribe<object, bool>(this, NotificationsKey.WidgetUpdated,
                                                     (x, y) => UpdateWidgets());
-            MessagingCenter.Subscribe<object, StationAllData>(this, "StationDataUpdated",
+            MessagingCenter.Subscribe<object, StationAllData>(this, NotificationsKey.StationDataUpdated,
                                                               (x, y) => UpdateWidgets());
 
             DeviceUtils.Scale = Resources.DisplayMetrics.ScaledDensity;

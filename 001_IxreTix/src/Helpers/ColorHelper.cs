@@ -34,7 +34,7 @@ namespace IxreTix.Helpers
         {
             // The setting is read on every call, so changing it takes effect on the next reading
             // without restarting; EU is the default when nothing is saved.
-            if (settingsService.GetSetting("AirQualityIndex", AirQualityIndex.EU) == AirQualityIndex.DailyAirQuality)
+            if (settingsService.GetSetting(SettingsKey.AirQualityIndexKey, AirQualityIndex.EU) == AirQualityIndex.DailyAirQuality)
             {
                 // This index ignores the sensor name and rates the value against its norm only.
                 return IxreTixAirQuality.IndexFor(value, norm);

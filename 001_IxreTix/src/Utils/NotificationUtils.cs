@@ -39,10 +39,10 @@ namespace IxreTix.Utils
             if(subscriber != null)
             {
                 Logger.Info("Unsubscribed old reference");
-                MessagingCenter.Unsubscribe<object, string>(subscriber, "RegisteredForNotifications");
+                MessagingCenter.Unsubscribe<object, string>(subscriber, NotificationsKey.RegisteredForNotifications);
             }
 
-            MessagingCenter.Subscribe<object, string>(this, "RegisteredForNotifications", OnRegisteredToken);
+            MessagingCenter.Subscribe<object, string>(this, NotificationsKey.RegisteredForNotifications, OnRegisteredToken);
             subscriber = this;
         }
 
@@ -57,14 +57,14 @@ namespace IxreTix.Utils
 
         public async Task<bool> RegisterDevice(NotificationSettings notificationSettings = null, StationAllData station = null) 
         {
-            if (!settingsService.GetSetting("EnabledNotifications", false)) 
+            if (!settingsService.GetSetting(SettingsKey.EnabledNotificationsKey, false)) 
             {
                 Logger.Info("Notifications disabled");
                 return false;
             }
 
             station = station ?? GetStation();
-            var token = settingsService.GetSetting("DeviceToken", null as string);
+            var token = settingsService.GetSetting(SettingsKey.DeviceTokenKey, null as string);
             // Registration needs both the push token, which OnRegisteredToken saves, and a station
             // id.
             if (token == null || station?.StationId == null) 
@@ -73,7 +73,7 @@ namespace IxreTix.Utils
                 return false;
             }
 
-            var airQualityIndex = settingsService.GetSetting("AirQualityIndex", AirQualityIndex.EU);
+            var airQualityIndex = settingsService.GetSetting(SettingsKey.AirQualityIndexKey, AirQualityIndex.EU);
             notificationSettings = notificationSettings ?? GetNotificationSettings();
 
             var registered = await smogService.RegisterDevice(new DeviceEntry() 
@@ -95,7 +95,7 @@ namespace IxreTix.Utils
             // This is read again after the await, because notifications may have been turned off
             // while the request was running. The device is then unregistered so it does not stay
             // subscribed.
-            if (!settingsService.GetSetting("EnabledNotifications", false)) 
+            if (!settingsService.GetSetting(SettingsKey.EnabledNotificationsKey, false)) 
             {
                 Logger.Info("Notifications disabled - unregistering");
                 await UnregisterDevice();
@@ -107,9 +107,8 @@ namespace IxreTix.Utils
         public async Task<bool> UnregisterDevice() 
         {
             // A null token is passed through as it is when none has been saved.
-            var token = settingsService.GetSetting("DeviceToken", null as string);
-            var result = await smogService.UnregisterDevice(token);
-            return result;
+            var token = settingsService.GetSetting(SettingsKey.DeviceTokenKey, null as string);
+            return await smogService.UnregisterDevice(token);
         }
 
         public async Task SaveNotificationSettings(NotificationSettings notificationSettings) 
@@ -127,8 +126,8 @@ namespace IxreTix.Utils
 
             if (success) 
             {
-                settingsService.SetSetting("NotificationSettings", notificationSettings);
-                MessagingCenter.Send<object>(this, "BlackStatusBar");
+                settingsService.SetSetting(SettingsKey.NotificationSettingsKey, notificationSettings);
+                MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
                 await navigationService.GoBackAsync(null, true, true);
                 analyticsService.LogEvent("changed_notification_settings", new System.Collections.Generic.Dictionary<string, string>() 
                 {
@@ -149,7 +148,7 @@ namespace IxreTix.Utils
         {
             // These defaults, custom alerts at 07:00 and 16:00 today with threshold 2, are used
             // only when nothing is saved yet.
-            return settingsService.GetSetting("NotificationSettings", new NotificationSettings() 
+            return settingsService.GetSetting(SettingsKey.NotificationSettingsKey, new NotificationSettings() 
             {
                 AlertType = AlertType.ThreeTimesADay,
                 AirQualityTreshold = 2,
@@ -166,7 +165,7 @@ namespace IxreTix.Utils
                 return;
             }
 
-            settingsService.SetSetting("DeviceToken", token);
+            settingsService.SetSetting(SettingsKey.DeviceTokenKey, token);
             // Each new token is saved and then re-registered with the current stored settings.
             await RegisterDevice();
         }

@@ -62,7 +62,7 @@ namespace IxreTix.ViewModels
             {
                 // The opening screen sends the white style too, so this keeps the bar white on
                 // arrival here.
-                MessagingCenter.Send((object)this, "WhiteStatusBar");
+                MessagingCenter.Send((object)this, NotificationsKey.WhiteStatusBar);
             }
         }
         
@@ -74,7 +74,7 @@ namespace IxreTix.ViewModels
             {
                 // Sent on every navigation away, so leaving by the back command sends the black
                 // style twice.
-                MessagingCenter.Send((object)this, "BlackStatusBar");
+                MessagingCenter.Send((object)this, NotificationsKey.BlackStatusBar);
             }
         }
         
@@ -86,7 +86,7 @@ namespace IxreTix.ViewModels
             {
                 // Sent right after the back navigation is started and not awaited, so it does not
                 // wait for the page to be gone.
-                MessagingCenter.Send((object)this, "BlackStatusBar");
+                MessagingCenter.Send((object)this, NotificationsKey.BlackStatusBar);
             }
         }
 

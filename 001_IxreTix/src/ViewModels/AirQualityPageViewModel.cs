@@ -176,7 +176,7 @@ namespace IxreTix.ViewModels
             Description = GetAirQualityDescription(AirQuality);
             
             // The back command and the norms page send the black style again when leaving.
-            MessagingCenter.Send((object)this, "WhiteStatusBar");
+            MessagingCenter.Send((object)this, NotificationsKey.WhiteStatusBar);
         }
 
         public override void OnNavigatedTo(NavigationParameters parameters)
@@ -226,7 +226,7 @@ namespace IxreTix.ViewModels
         {
             // Sent before the back navigation starts so the previous screen's status bar style is
             // in place as it appears.
-            MessagingCenter.Send((object)this, "BlackStatusBar");
+            MessagingCenter.Send((object)this, NotificationsKey.BlackStatusBar);
             navigationService.GoBackAsync();
         }
 

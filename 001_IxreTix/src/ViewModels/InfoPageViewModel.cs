@@ -361,7 +361,7 @@ namespace IxreTix.ViewModels
             base.OnNavigatingTo(parameters);
             // The status bar is switched to white while this page is shown; OnGoBack sends
             // "BlackStatusBar" when leaving.
-            MessagingCenter.Send<object>(this, "WhiteStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.WhiteStatusBar);
 
             // The label shows the purchase state each time the page is entered, overriding the
             // not-bought text set in the constructor.
@@ -371,15 +371,15 @@ namespace IxreTix.ViewModels
             // Each stored value is loaded before its tracking flag is set, so loading does not
             // write the setting back, send a message or log an analytics event. The defaults apply
             // when nothing is stored: dark widget on, dark values off, EU index.
-            IsDarkWidget = settingsService.GetSetting("IsDarkWidget", true);
+            IsDarkWidget = settingsService.GetSetting(SettingsKey.IsDarkWidgetKey, true);
             trackDarkWidgetChanges = true;
 
-            HasDarkValuesOnWidget = settingsService.GetSetting("HasDarkValuesOnWidget", false);
+            HasDarkValuesOnWidget = settingsService.GetSetting(SettingsKey.HasDarkValuesOnWidgetKey, false);
             trackHasDarkValuesOnWidget = true;
 
             // The name is set from the index directly because tracking is still off here, so
             // SetSelectedAirQualityIndex would not fill it in.
-            SelectedAirQualityIndex = settingsService.GetSetting("AirQualityIndex", AirQualityIndex.EU);
+            SelectedAirQualityIndex = settingsService.GetSetting(SettingsKey.AirQualityIndexKey, AirQualityIndex.EU);
             SelectedAirQualityIndexName = AirQualityIndexToText(SelectedAirQualityIndex);
             trackSelectedAirQualityIndex = true;
         }
@@ -420,7 +420,7 @@ namespace IxreTix.ViewModels
 
         private void OnGoBack()
         {
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
             // The navigation runs in the background; this handler does not wait for it to finish.
             navigationService.GoBackAsync(useModalNavigation: true);
         }
@@ -584,8 +584,8 @@ namespace IxreTix.ViewModels
         {
             // The setting is saved before the message is sent, so a receiver that reads the
             // setting sees the new value.
-            settingsService.SetSetting("IsDarkWidget", IsDarkWidget);
-            MessagingCenter.Send<object, bool>(this, "IsDarkWidget", IsDarkWidget);
+            settingsService.SetSetting(SettingsKey.IsDarkWidgetKey, IsDarkWidget);
+            MessagingCenter.Send<object, bool>(this, NotificationsKey.IsDarkWidget, IsDarkWidget);
             Logger.Info($"IsDarkWidget changed to {IsDarkWidget}");
             analyticsService.LogEvent(IsDarkWidget ? "dark_widget_enabled" : "dark_widget_disabled");
         }
@@ -593,8 +593,8 @@ namespace IxreTix.ViewModels
         private void SetHasDarkValuesOnWidget()
         {
             // The same save-then-broadcast order as SetDarkWidget.
-            settingsService.SetSetting("HasDarkValuesOnWidget", HasDarkValuesOnWidget);
-            MessagingCenter.Send<object, bool>(this, "HasDarkValuesOnWidget", HasDarkValuesOnWidget);
+            settingsService.SetSetting(SettingsKey.HasDarkValuesOnWidgetKey, HasDarkValuesOnWidget);
+            MessagingCenter.Send<object, bool>(this, NotificationsKey.HasDarkValuesOnWidget, HasDarkValuesOnWidget);
             Logger.Info($"HasDarkValuesOnWidget changed to {HasDarkValuesOnWidget}");
             analyticsService.LogEvent(HasDarkValuesOnWidget ? "dark_widget_values_enabled" : "dark_widget_values_disabled");
         }
@@ -607,7 +607,7 @@ namespace IxreTix.ViewModels
                 // Tracking is switched off while the stored index is put back, so the revert does
                 // not re-enter this method and loop on the same missing connection.
                 trackSelectedAirQualityIndex = false;
-                SelectedAirQualityIndex = settingsService.GetSetting("AirQualityIndex", AirQualityIndex.EU);
+                SelectedAirQualityIndex = settingsService.GetSetting(SettingsKey.AirQualityIndexKey, AirQualityIndex.EU);
                 trackSelectedAirQualityIndex = true;
                 Alerts.ShowNoInternet();
                 return;
@@ -616,12 +616,12 @@ namespace IxreTix.ViewModels
             // The shown name is updated only after the connectivity check, so a rejected choice
             // leaves the previous name on screen.
             SelectedAirQualityIndexName = AirQualityIndexToText(SelectedAirQualityIndex);
-            settingsService.SetSetting("AirQualityIndex", SelectedAirQualityIndex);
+            settingsService.SetSetting(SettingsKey.AirQualityIndexKey, SelectedAirQualityIndex);
             // Other parts of the app get the new index by message and are told to refresh the
             // station.
-            MessagingCenter.Send<object, AirQualityIndex>(this, "AirQualityIndexUpdated", SelectedAirQualityIndex);
-            MessagingCenter.Send<object>(this, "RefreshStation");
-            var stationData = settingsService.GetSetting<StationAllData>("StationData", null);
+            MessagingCenter.Send<object, AirQualityIndex>(this, NotificationsKey.AirQualityIndexUpdated, SelectedAirQualityIndex);
+            MessagingCenter.Send<object>(this, NotificationsKey.RefreshStation);
+            var stationData = settingsService.GetSetting<StationAllData>(SettingsKey.StationDataKey, null);
             // Changing the index re-registers the device with the station stored under
             // "StationData", which may be null when none was saved.
             notificationUtils.RegisterDevice(null, stationData);

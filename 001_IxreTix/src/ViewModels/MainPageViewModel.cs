@@ -440,12 +440,12 @@ namespace IxreTix.ViewModels
 			if (subscriber != null)
 			{
 				Logger.Info("Unsubscribed old reference");
-				MessagingCenter.Unsubscribe<object>(subscriber, "OnActivated");
-				MessagingCenter.Unsubscribe<object>(subscriber, "RefreshStation");
+				MessagingCenter.Unsubscribe<object>(subscriber, NotificationsKey.OnActivated);
+				MessagingCenter.Unsubscribe<object>(subscriber, NotificationsKey.RefreshStation);
 			}
 
-			MessagingCenter.Subscribe<object>(this, "OnActivated", OnActivate);
-			MessagingCenter.Subscribe<object>(this, "RefreshStation", OnRefresh);
+			MessagingCenter.Subscribe<object>(this, NotificationsKey.OnActivated, OnActivate);
+			MessagingCenter.Subscribe<object>(this, NotificationsKey.RefreshStation, OnRefresh);
 			subscriber = this;
 		}
 
@@ -520,8 +520,8 @@ namespace IxreTix.ViewModels
 
 		private async void CheckSubscription()
 		{
-			var wasEnabled = settingsService.GetSetting("EnabledNotifications", false) ||
-			                 settingsService.GetSetting("TempData", false) ||
+			var wasEnabled = settingsService.GetSetting(SettingsKey.EnabledNotificationsKey, false) ||
+			                 settingsService.GetSetting(SettingsKey.WidgetKey, false) ||
 			                 inAppPurchaseService.IsPurchased(InAppProductId.PremiumPackage);
 
 			Logger.Info($"Checking subscription (was enabled = {wasEnabled})...");
@@ -536,9 +536,9 @@ namespace IxreTix.ViewModels
 			if (isPurchased) return;
 
 			Logger.Info("Showing subscription expired. Disabling features....");
-			settingsService.SetSetting("EnabledNotifications", false);
-			settingsService.SetSetting("TempData", false);
-			MessagingCenter.Send<object, bool>(this, "WidgetUpdated", false);
+			settingsService.SetSetting(SettingsKey.EnabledNotificationsKey, false);
+			settingsService.SetSetting(SettingsKey.WidgetKey, false);
+			MessagingCenter.Send<object, bool>(this, NotificationsKey.WidgetUpdated, false);
 			SetWidgetWithoutNotify(false);
 			SetNotificationsEnabledWithoutNotify(false);
 			Alerts.ShowWarning(Strings.YourSubscriptionExpired);
@@ -552,8 +552,8 @@ namespace IxreTix.ViewModels
 			// may switch the toggles off after they have been set from saved settings.
 			CheckSubscription();
 
-			var notificationSettingsEnabled = settingsService.GetSetting("EnabledNotifications", false);
-			var widgetEnabled = settingsService.GetSetting("TempData", false);
+			var notificationSettingsEnabled = settingsService.GetSetting(SettingsKey.EnabledNotificationsKey, false);
+			var widgetEnabled = settingsService.GetSetting(SettingsKey.WidgetKey, false);
 			var stationData = LoadStationData();
 
 			SetNotificationsEnabledWithoutNotify(notificationSettingsEnabled);
@@ -576,11 +576,11 @@ namespace IxreTix.ViewModels
 
 		private void SaveStationData()
 		{
-			settingsService.SetSetting("StationData", StationData);
-			MessagingCenter.Send<object, StationAllData>(this, "StationDataUpdated", StationData);
+			settingsService.SetSetting(SettingsKey.StationDataKey, StationData);
+			MessagingCenter.Send<object, StationAllData>(this, NotificationsKey.StationDataUpdated, StationData);
 		}
 
-		private StationAllData LoadStationData() => settingsService.GetSetting<StationAllData>("StationData", null);
+		private StationAllData LoadStationData() => settingsService.GetSetting<StationAllData>(SettingsKey.StationDataKey, null);
 
 		private async Task RefreshData(Station station, bool feedback = false, bool skipGpsLocation = false)
 		{
@@ -609,7 +609,7 @@ namespace IxreTix.ViewModels
 
 			// GPS detection runs after the current station has loaded; the recursive call passes
 			// skipGpsLocation so it cannot loop.
-			if (!skipGpsLocation && settingsService.GetSetting("GpsStationDetection", false))
+			if (!skipGpsLocation && settingsService.GetSetting(SettingsKey.GpsKey, false))
 				await RefreshStationUsingGps(station);
 		}
 
@@ -620,8 +620,8 @@ namespace IxreTix.ViewModels
 				await Alerts.ShowWarning(Strings.NoAccessToGpsDisabledDetections);
 				// Missing GPS access turns the setting off for good and tells other pages through
 				// "GpsDetectionUpdated", so the warning is not shown on every refresh.
-				settingsService.SetSetting("GpsStationDetection", false);
-				MessagingCenter.Send<object, bool>(this, "GpsDetectionUpdated", false);
+				settingsService.SetSetting(SettingsKey.GpsKey, false);
+				MessagingCenter.Send<object, bool>(this, NotificationsKey.GpsDetectionUpdated, false);
 				return;
 			}
 
@@ -769,7 +769,7 @@ namespace IxreTix.ViewModels
 			{
 				// Stored once before the call and once after, so a failed register or unregister
 				// writes back the actual state.
-				settingsService.SetSetting("EnabledNotifications", NotificationsEnabled);
+				settingsService.SetSetting(SettingsKey.EnabledNotificationsKey, NotificationsEnabled);
 
 				bool result;
 
@@ -790,8 +790,8 @@ namespace IxreTix.ViewModels
 					SetNotificationsEnabledWithoutNotify(!result);
 				}
 
-				settingsService.SetSetting("EnabledNotifications", NotificationsEnabled);
-				MessagingCenter.Send<object, bool>(this, "NotificationsUpdated", NotificationsEnabled);
+				settingsService.SetSetting(SettingsKey.EnabledNotificationsKey, NotificationsEnabled);
+				MessagingCenter.Send<object, bool>(this, NotificationsKey.NotificationsUpdated, NotificationsEnabled);
 				analyticsService.LogEvent(
 					NotificationsEnabled ? "notifications_enabled" : "notifications_disabled");
 
@@ -818,8 +818,8 @@ namespace IxreTix.ViewModels
 
 		private void SaveWidgetSetting()
 		{
-			settingsService.SetSetting("TempData", WidgetEnabled);
-			MessagingCenter.Send<object, bool>(this, "WidgetUpdated", WidgetEnabled);
+			settingsService.SetSetting(SettingsKey.WidgetKey, WidgetEnabled);
+			MessagingCenter.Send<object, bool>(this, NotificationsKey.WidgetUpdated, WidgetEnabled);
 			analyticsService.LogEvent(WidgetEnabled ? "widget_enabled" : "widget_disabled");
 			Logger.Info($"Widget enabled = {WidgetEnabled}");
 		}

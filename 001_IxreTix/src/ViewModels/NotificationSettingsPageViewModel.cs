@@ -216,7 +216,7 @@ namespace IxreTix.ViewModels
 
             // Switches the status bar for this screen's light background; OnBack sends the
             // matching reset before leaving.
-            MessagingCenter.Send<object>(this, "WhiteStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.WhiteStatusBar);
 
             // Replaces the constructor's default settings with the caller's instance, so edits
             // made here write straight into the object the caller passed in.
@@ -261,7 +261,7 @@ namespace IxreTix.ViewModels
 
         private void OnBack()
         {
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
             _ = navigationService.GoBackAsync(useModalNavigation: true);
         }
 

@@ -191,7 +191,7 @@ namespace IxreTix.ViewModels
         {
             base.OnNavigatingTo(parameters);
 
-            MessagingCenter.Send<object>(this, "WhiteStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.WhiteStatusBar);
             byCountry = (bool)parameters["byCountry"];
             // Built here rather than in the constructor because the settings key depends on
             // byCountry, which is only known from the navigation parameters.
@@ -199,7 +199,7 @@ namespace IxreTix.ViewModels
             {
                 RankingFromBest = !RankingFromBest;
                 Logger.Info($"Ranking changed - RankingFromBest={RankingFromBest}");
-                settingsService.SetSetting(byCountry ? "CountryRankingFromBest" : "RankingFromBest", RankingFromBest);
+                settingsService.SetSetting(byCountry ? SettingsKey.CountryRankingFromBest : SettingsKey.RankingFromBest, RankingFromBest);
                 PrepareRanking();
             });
             YourPlaceHeader = byCountry ? Strings.YourCountry : Strings.YourPlace;
@@ -209,20 +209,20 @@ namespace IxreTix.ViewModels
             PM10Norm = (double)parameters["pm10Norm"];
             // Country and city rankings keep separate sort-direction settings; the default is
             // worst first.
-            RankingFromBest = settingsService.GetSetting(byCountry ? "CountryRankingFromBest" : "RankingFromBest", false);
+            RankingFromBest = settingsService.GetSetting(byCountry ? SettingsKey.CountryRankingFromBest : SettingsKey.RankingFromBest, false);
             PrepareRanking();
         }
 
         public override void OnNavigatedFrom(NavigationParameters parameters)
         {
             base.OnNavigatedFrom(parameters);
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
         }
 
         private void OnGoBack()
         {
             _ = navigationService.GoBackAsync(useModalNavigation: true);
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
         }
 
         /// <summary>

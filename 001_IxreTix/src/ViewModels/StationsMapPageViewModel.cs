@@ -92,7 +92,7 @@ namespace IxreTix.ViewModels
         {
             base.OnNavigatingTo(parameters);
 
-            MessagingCenter.Send<object>(this, "WhiteStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.WhiteStatusBar);
             // The key is optional; when it is missing, the map counts as not opened from the
             // stations list.
             fromStationsList = parameters.ContainsKey("fromStationsList") && (bool)parameters["fromStationsList"];
@@ -123,7 +123,7 @@ namespace IxreTix.ViewModels
             // so it is left unchanged.
             if (!fromStationsList)
             {
-                MessagingCenter.Send<object>(this, "BlackStatusBar");
+                MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
             }
 
             _ = navigationService.GoBackAsync(useModalNavigation: true);
@@ -150,9 +150,9 @@ namespace IxreTix.ViewModels
             analyticsService.LogEvent("selected_station_from_map");
             // Choosing a station by hand turns off GPS station detection, and the setting is both
             // saved and announced to listeners.
-            settingsService.SetSetting("GpsStationDetection", false);
-            MessagingCenter.Send<object, bool>(this, "GpsDetectionUpdated", false);
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            settingsService.SetSetting(SettingsKey.GpsKey, false);
+            MessagingCenter.Send<object, bool>(this, NotificationsKey.GpsDetectionUpdated, false);
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
 
             // The chosen station goes back to the previous page as a navigation parameter rather
             // than through shared state.

@@ -52,7 +52,7 @@ namespace IxreTix.ViewModels
             // The map can only be opened after the full station list has loaded.
             ShowMapCommand = new SafeDelegateCommand(OnShowMap).ObservesCanExecute(() => StationsLoaded);
 
-            GpsStationDetection = this.settingsService.GetSetting("GpsStationDetection", false);
+            GpsStationDetection = this.settingsService.GetSetting(SettingsKey.GpsKey, false);
 
             loading = false;
         }
@@ -157,7 +157,7 @@ namespace IxreTix.ViewModels
 
         private void OnBack()
         {
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
             navigationService.GoBackAsync(null, useModalNavigation: true);
         }
 
@@ -187,7 +187,7 @@ namespace IxreTix.ViewModels
                 return;
             }
 
-            MessagingCenter.Send<object>(this, "WhiteStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.WhiteStatusBar);
             // Loading starts only after these waits, which are longer on Android.
             await Task.Delay(130);
 
@@ -301,8 +301,8 @@ namespace IxreTix.ViewModels
 
             // The setting is saved only after the connectivity and GPS checks pass, or when
             // detection is turned off.
-            settingsService.SetSetting("GpsStationDetection", GpsStationDetection);
-            MessagingCenter.Send<object, bool>(this, "GpsDetectionUpdated", GpsStationDetection);
+            settingsService.SetSetting(SettingsKey.GpsKey, GpsStationDetection);
+            MessagingCenter.Send<object, bool>(this, NotificationsKey.GpsDetectionUpdated, GpsStationDetection);
 
             if (!GpsStationDetection)
                 return;
@@ -328,7 +328,7 @@ namespace IxreTix.ViewModels
             var parameters = new NavigationParameters { { "station", closestStation } };
 
             SelectedStation = null;
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
             await navigationService.GoBackAsync(parameters, useModalNavigation: true);
         }
 
@@ -365,7 +365,7 @@ namespace IxreTix.ViewModels
             var parameters = new NavigationParameters { { "station", SelectedStation } };
 
             SelectedStation = null;
-            MessagingCenter.Send<object>(this, "BlackStatusBar");
+            MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
             navigationService.GoBackAsync(parameters, useModalNavigation: true);
         }
     }

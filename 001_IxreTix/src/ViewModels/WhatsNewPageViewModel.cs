@@ -53,14 +53,14 @@ namespace IxreTix.ViewModels
         {
             base.OnNavigatingTo(parameters);
             // Paired with "BlackStatusBar" when leaving; every exit path has to send it.
-            MessagingCenter.Send<Object>(this, "WhiteStatusBar");
+            MessagingCenter.Send<Object>(this, NotificationsKey.WhiteStatusBar);
         }
 
         public override void OnNavigatedFrom(NavigationParameters parameters)
         {
             base.OnNavigatedFrom(parameters);
             // Also sent by GoBack, so leaving through a button sends the message twice.
-            MessagingCenter.Send<Object>(this, "BlackStatusBar");
+            MessagingCenter.Send<Object>(this, NotificationsKey.BlackStatusBar);
 
             if (!clicked)
                 analyticsService.LogEvent("v4_skipped_whats_new");
@@ -79,7 +79,7 @@ namespace IxreTix.ViewModels
             clicked = true;
             // Not awaited, so the status-bar message below is sent before the navigation finishes.
             navigationService.GoBackAsync(useModalNavigation: true);
-            MessagingCenter.Send<Object>(this, "BlackStatusBar");
+            MessagingCenter.Send<Object>(this, NotificationsKey.BlackStatusBar);
         }
 
         private void OnThumbsUpCommand()

@@ -29,10 +29,10 @@ namespace IxreTix.Views
                 if (subscriber != null)
                 {
                     Logger.Info("Unsubscribed old reference");
-                    MessagingCenter.Unsubscribe<object>(subscriber, "OnDestroyed");
+                    MessagingCenter.Unsubscribe<object>(subscriber, NotificationsKey.OnDestroyed);
                 }
 
-                MessagingCenter.Subscribe<object>(this, "OnDestroyed", OnDestroyed);
+                MessagingCenter.Subscribe<object>(this, NotificationsKey.OnDestroyed, OnDestroyed);
                 subscriber = this;
 
                 androidHeader = new Image

@@ -15,7 +15,7 @@ namespace IxreTix.Droid.Services
         public override void OnNewToken(string token)
         {
             Logger.Info($"New token: {token}");
-            MessagingCenter.Send<object, string>(this, "RegisteredForNotifications", token);
+            MessagingCenter.Send<object, string>(this, NotificationsKey.RegisteredForNotifications, token);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace IxreTix.Droid.Services
                 Logger.Info("Push notifications token: " + token);
                 // An empty token is logged but not sent.
                 if (!string.IsNullOrEmpty(token))
-                    Xamarin.Forms.MessagingCenter.Send<object, string>(context, "RegisteredForNotifications", token);
+                    Xamarin.Forms.MessagingCenter.Send<object, string>(context, NotificationsKey.RegisteredForNotifications, token);
             }
             catch
             {

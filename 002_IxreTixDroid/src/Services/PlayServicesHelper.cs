@@ -15,7 +15,7 @@ namespace IxreTix.Droid.Services
             var settings = (ISettingsService)app?.Container?.Resolve(typeof(ISettingsService));
             // Returns false without checking Play services when the service is missing or
             // notifications are off. The setting defaults to off.
-            if (settings == null || !settings.GetSetting("EnabledNotifications", false))
+            if (settings == null || !settings.GetSetting(SettingsKey.EnabledNotificationsKey, false))
             {
                 Logger.Info("Notifications disabled - skipping checking Google Play Services");
                 return false;

@@ -101,7 +101,7 @@ namespace IxreTix.Droid.Widget
                 var settingsService = GetSettingsService();
                 // Until the app sets this flag the widget only shows the activation message and
                 // schedules nothing.
-                var widgetActivated = settingsService.GetSetting("TempData", false);
+                var widgetActivated = settingsService.GetSetting(SettingsKey.WidgetKey, false);
 
                 if (!widgetActivated)
                 {
@@ -112,7 +112,7 @@ namespace IxreTix.Droid.Widget
                 // Scheduled before any load so a failed or missing load still triggers the next
                 // refresh.
                 ScheduleUpdate();
-                var station = settingsService.GetSetting<Common.Models.StationAllData>("StationData", null);
+                var station = settingsService.GetSetting<Common.Models.StationAllData>(SettingsKey.StationDataKey, null);
 
                 if (station == null)
                 {
@@ -135,7 +135,7 @@ namespace IxreTix.Droid.Widget
 
                 await LoadData(station.Station, settingsService, height);
 
-                if (settingsService.GetSetting("GpsStationDetection", false))
+                if (settingsService.GetSetting(SettingsKey.GpsKey, false))
                 {
                     await RefreshStationUsingGps(station.Station, settingsService, height);
                 }
@@ -173,7 +173,7 @@ namespace IxreTix.Droid.Widget
             }
 
             // Fresh data is saved so the next app-triggered redraw and the app itself reuse it.
-            settingsService.SetSetting("StationData", stationData);
+            settingsService.SetSetting(SettingsKey.StationDataKey, stationData);
             DisplayData(stationData, height);
         }
 

@@ -88,7 +88,7 @@ namespace ObtaRen.Utils
         {
             try
             {
-                if (settingsService.GetSetting("RatedApp", "no") == "yes")
+                if (settingsService.GetSetting(SettingsKey.RatedAppKey, "no") == "yes")
                 {
                     Logger.Info("App is already rated");
                     return;
@@ -96,7 +96,7 @@ namespace ObtaRen.Utils
 
                 // With no stored value the default is now, so on first run the ten-day count
                 // starts today and the prompt first appears ten days later.
-                var lastReminder = settingsService.GetSetting("LastReminder", DateTime.Now.ToString(DbDateTimeFormat, CultureInfo.InvariantCulture));
+                var lastReminder = settingsService.GetSetting(SettingsKey.LastReminderKey, DateTime.Now.ToString(DbDateTimeFormat, CultureInfo.InvariantCulture));
                 var lastReminderTime = DateTime.ParseExact(lastReminder, DbDateTimeFormat, CultureInfo.InvariantCulture);
                 var days = (DateTime.Now - lastReminderTime).TotalDays;
 
@@ -104,7 +104,7 @@ namespace ObtaRen.Utils
                 {
                     // Writes back the value it just read so that a defaulted first-run date
                     // becomes persistent instead of being recomputed on each launch.
-                    settingsService.SetSetting("LastReminder", lastReminder);
+                    settingsService.SetSetting(SettingsKey.LastReminderKey, lastReminder);
                     Logger.Info($"Days since last rate app reminder = {days:F2}");
                     return;
                 }
@@ -112,7 +112,7 @@ namespace ObtaRen.Utils
                 // The new date is saved before the dialog opens, so choosing either button, or
                 // closing the app, postpones the next prompt by ten days.
                 var datetime = DateTime.Now.ToString(DbDateTimeFormat, CultureInfo.InvariantCulture);
-                settingsService.SetSetting("LastReminder", datetime);
+                settingsService.SetSetting(SettingsKey.LastReminderKey, datetime);
 
                 await AskToRateApp();
             }
@@ -127,28 +127,28 @@ namespace ObtaRen.Utils
             try
             {
                 // first run
-                if (settingsService.GetSetting("LastReminder", "") == "")
+                if (settingsService.GetSetting(SettingsKey.LastReminderKey, "") == "")
                 {
                     Logger.Info("First run - skipping whats new");
-                    settingsService.SetSetting("NewVersionAlert_v4.0", "skip");
+                    settingsService.SetSetting(SettingsKey.NewVersionAlert, "skip");
                     return false;
                 }
 
                 // "skip" means never shown and "yes" means already shown; only a missing value,
                 // which reads as "no", goes on to display it.
-                if (settingsService.GetSetting("NewVersionAlert_v4.0", "no") == "skip")
+                if (settingsService.GetSetting(SettingsKey.NewVersionAlert, "no") == "skip")
                 {
                     Logger.Info("New version alert skipped - never displayed");
                     return false;
                 }
 
-                if (settingsService.GetSetting("NewVersionAlert_v4.0", "no") == "yes")
+                if (settingsService.GetSetting(SettingsKey.NewVersionAlert, "no") == "yes")
                 {
                     Logger.Info("New version alert was displayed in the past");
                     return false;
                 }
 
-                settingsService.SetSetting("NewVersionAlert_v4.0", "yes");
+                settingsService.SetSetting(SettingsKey.NewVersionAlert, "yes");
                 Logger.AnalyticsService.LogEvent("v4_new_version_alert_displayed");
                 Logger.Info("Displayed new version alert");
 
