@@ -17,7 +17,7 @@ namespace IxreTix.Controls
 
 			// The Android block runs after the tablet block, so an Android tablet keeps the 270
 			// height but its 28 spacing is reset to 0.
-			if (Device.RuntimePlatform == "Android")
+			if (Device.RuntimePlatform == Device.Android)
 			{
 				chartButtons.Spacing = 0;
 				chartButtons.Margin = new Thickness(10, 6, 10, 10);

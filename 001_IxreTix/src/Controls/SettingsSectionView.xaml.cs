@@ -12,7 +12,7 @@ namespace IxreTix.Controls
 
 			// On Android the negative XAML offsets that pull the label and settings icon upward
 			// are reset, and row spacing is tightened.
-			if (Device.RuntimePlatform == "Android")
+			if (Device.RuntimePlatform == Device.Android)
 			{
 				notificationIcon.Margin = new Thickness(0);
 				notificationsLabel.Margin = new Thickness(0);

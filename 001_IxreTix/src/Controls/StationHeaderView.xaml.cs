@@ -54,7 +54,7 @@ namespace IxreTix.Controls
             if (propertyName == nameof(IsRefreshing))
             {
                 refreshImage.IsRefreshing = IsRefreshing;
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                     return;
 
                 // A source not yet cancelled means a loop is still running, so a second one is

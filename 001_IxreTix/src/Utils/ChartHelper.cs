@@ -116,8 +116,8 @@ namespace IxreTix.Utils
             // share an hour key.
             foreach (var reading in readings.Reverse()) 
             {
-                var d = reading.Timestamp.LocalFromEpoch();
-                dict[GetKey(d)] = reading;
+                var date = reading.Timestamp.LocalFromEpoch();
+                dict[GetKey(date)] = reading;
             }
 
             return dict;

@@ -345,7 +345,7 @@ namespace IxreTix.ViewModels
             AirQualityIndexCommand = new DelegateCommand(OnAirQualityIndex).ObservesCanExecute(() => CanNavigateCmd);
             OpenWebsiteCommand = new SafeDelegateCommand(OnOpenWebsite);
             SourceDataCommand = new SafeDelegateCommand(OnSourceDataCommand);
-            ReportIssueCommand = new SafeDelegateCommand(OnReportIssueWebsite);
+            ReportIssueCommand = new SafeDelegateCommand(OnReportIssue);
             SendFeedbackCommand = new SafeDelegateCommand(OnSendFeedback);
             RateApplicationCommand = new SafeDelegateCommand(OnRateApplication);
             PrivacyPolicyCommand = new SafeDelegateCommand(OnPrivacyPolicy);
@@ -436,7 +436,7 @@ namespace IxreTix.ViewModels
             Device.OpenUri(new Uri("https://openaq.org"));
         }
 
-        private async void OnReportIssueWebsite()
+        private async void OnReportIssue()
         {
             analyticsService.LogEvent("report_issue_clicked");
 

@@ -191,7 +191,7 @@ namespace IxreTix.ViewModels
             // Loading starts only after these waits, which are longer on Android.
             await Task.Delay(130);
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
                 await Task.Delay(500);
 
             StationsLoaded = false;

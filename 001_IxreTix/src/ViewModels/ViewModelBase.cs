@@ -118,7 +118,7 @@ namespace IxreTix.ViewModels
             this.navigationService = navigationService;
             // Resolved through the app's container, not injected, so this throws unless
             // App.Current is this App with its container built.
-            analyticsService = (App.Current as App).IocContainer.Resolve(typeof(ObtaRen.Utils.IAnalyticsService)) as ObtaRen.Utils.IAnalyticsService;
+            analyticsService = (App.Current as App).IocContainer.Resolve(typeof(IAnalyticsService)) as IAnalyticsService;
         }
 
         public virtual void OnNavigatingTo(NavigationParameters parameters)
