@@ -84,8 +84,8 @@ namespace IxreTix
             {
                 // Nothing is logged while AnalyticsService is null; seconds are sent with two
                 // decimals, e.g. 3.456 becomes "3.46".
-                Logger.AnalyticsService?.LogEvent("measured_fetching_time",
-                    new Dictionary<string, string> { ["value"] = $"{seconds:F2}" });
+                Logger.AnalyticsService?.LogEvent(AnalyticsEvents.MeasuredFetchingTime,
+                    new Dictionary<string, string> { [AnalyticsParameters.Value] = $"{seconds:F2}" });
             };
         }
     }

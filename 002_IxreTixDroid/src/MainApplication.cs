@@ -64,7 +64,7 @@ namespace IxreTix.Droid
             Logger.Info("On Terminate");
             base.OnTerminate();
 
-            Logger.AnalyticsService.LogEvent("application_terminated");
+            Logger.AnalyticsService.LogEvent(AnalyticsEvents.ApplicationTerminated);
             UnregisterActivityLifecycleCallbacks(this);
         }
 
@@ -151,7 +151,7 @@ namespace IxreTix.Droid
             }
             // Reached after logging, or after logging failed, but not in the swallowed case, which
             // returns earlier.
-            Logger.AnalyticsService?.LogEvent("app_crashed");
+            Logger.AnalyticsService?.LogEvent(AnalyticsEvents.AppCrashed);
 
             return false;
         }

@@ -129,13 +129,13 @@ namespace IxreTix.Utils
                 settingsService.SetSetting(SettingsKey.NotificationSettingsKey, notificationSettings);
                 MessagingCenter.Send<object>(this, NotificationsKey.BlackStatusBar);
                 await navigationService.GoBackAsync(null, true, true);
-                analyticsService.LogEvent("changed_notification_settings", new System.Collections.Generic.Dictionary<string, string>() 
+                analyticsService.LogEvent(AnalyticsEvents.ChangedNotificationSettings, new System.Collections.Generic.Dictionary<string, string>() 
                 {
-                    {"alert_type", notificationSettings.AlertType.ToString()},
-                    {"air_quality_treshold", notificationSettings.AirQualityTreshold.ToString()},
-                    {"first_alert", notificationSettings.FirstAlert?.ToString() ?? ""},
-                    {"second_alert", notificationSettings.SecondAlert?.ToString() ?? ""},
-                    {"third_alert", notificationSettings.ThirdAlert?.ToString() ?? ""},
+                    {AnalyticsParameters.AlertType, notificationSettings.AlertType.ToString()},
+                    {AnalyticsParameters.AirQualityTreshold, notificationSettings.AirQualityTreshold.ToString()},
+                    {AnalyticsParameters.FirstAlert, notificationSettings.FirstAlert?.ToString() ?? ""},
+                    {AnalyticsParameters.SecondAlert, notificationSettings.SecondAlert?.ToString() ?? ""},
+                    {AnalyticsParameters.ThirdAlert, notificationSettings.ThirdAlert?.ToString() ?? ""},
                 });
             } 
             else 

@@ -3,6 +3,7 @@ using Prism.Navigation;
 using IxreTix.Helpers;
 using IxreTix.Resources;
 using IxreTix.Utils;
+using ObtaRen.Utils;
 using Xamarin.Forms;
 
 namespace IxreTix.ViewModels
@@ -236,14 +237,14 @@ namespace IxreTix.ViewModels
             CanNavigateCmd = false;
             // Not awaited, so the analytics event is logged even if navigation later fails.
             navigationService.NavigateAsync("AirQualityNormsInfoPage");
-            analyticsService.LogEvent("norms_opened_info");
+            analyticsService.LogEvent(AnalyticsEvents.NormsOpenedFromInfo);
         }
 
         private void OnOpenIndexInfoPageCommand()
         {
             CanNavigateCmd = false;
             navigationService.NavigateAsync("AirQualityIndexesInfoPage");
-            analyticsService.LogEvent("aqi_opened_info");
+            analyticsService.LogEvent(AnalyticsEvents.AirQualityIndexesOpenedFromInfo);
         }
     }
 }

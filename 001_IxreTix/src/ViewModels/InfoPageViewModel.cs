@@ -427,7 +427,7 @@ namespace IxreTix.ViewModels
 
         private void OnOpenWebsite()
         {
-            analyticsService.LogEvent("project_website_clicked");
+            analyticsService.LogEvent(AnalyticsEvents.ProjectWebsiteClicked);
             Device.OpenUri(new Uri("https://www.airquality-app.example"));
         }
 
@@ -438,7 +438,7 @@ namespace IxreTix.ViewModels
 
         private async void OnReportIssue()
         {
-            analyticsService.LogEvent("report_issue_clicked");
+            analyticsService.LogEvent(AnalyticsEvents.ReportIssueClicked);
 
             var prefix = "";
 
@@ -452,7 +452,7 @@ namespace IxreTix.ViewModels
                 {
                     // A failure to read or decode the log file, or of the upload itself, falls
                     // into the catch below, and the mail form still opens without the log prefix.
-                    var buffer = fileSystem.ReadFromFile("logs.txt");
+                    var buffer = fileSystem.ReadFromFile(Logger.LogsFilePath);
                     var logs = Encoding.UTF8.GetString(buffer);
                     // Random.Next excludes the upper bound, so the id lies between 1000 and
                     // 4,999,999.
@@ -491,7 +491,7 @@ namespace IxreTix.ViewModels
 
         private void OnSendFeedback()
         {
-            analyticsService.LogEvent("contact_us_clicked");
+            analyticsService.LogEvent(AnalyticsEvents.ContactUsClicked);
             // The feedback body starts with the app specification between dashed lines, leaving
             // the rest for the user's message.
             var body = "---------------------\n" + App.AppSpecification + "\n---------------------\n\n";
@@ -501,7 +501,7 @@ namespace IxreTix.ViewModels
 
         private void OnRateApplication()
         {
-            analyticsService.LogEvent("rate_clicked");
+            analyticsService.LogEvent(AnalyticsEvents.RateClicked);
             storeService.OpenReviewPage();
         }
 
@@ -542,14 +542,14 @@ namespace IxreTix.ViewModels
             // The navigation is not awaited, so the event is logged while the page may still be
             // opening.
             navigationService.NavigateAsync("AirQualityIndexesInfoPage", useModalNavigation: true);
-            analyticsService.LogEvent("aqi_opened_settings");
+            analyticsService.LogEvent(AnalyticsEvents.AirQualityIndexesOpenedFromSettings);
         }
 
         private void OnAirQualityNorms()
         {
             CanNavigateCmd = false;
             navigationService.NavigateAsync("AirQualityNormsInfoPage", useModalNavigation: true);
-            analyticsService.LogEvent("norms_opened_settings");
+            analyticsService.LogEvent(AnalyticsEvents.NormsOpenedFromSettings);
         }
 
         private void OnTermsOfUse()
@@ -587,7 +587,7 @@ namespace IxreTix.ViewModels
             settingsService.SetSetting(SettingsKey.IsDarkWidgetKey, IsDarkWidget);
             MessagingCenter.Send<object, bool>(this, NotificationsKey.IsDarkWidget, IsDarkWidget);
             Logger.Info($"IsDarkWidget changed to {IsDarkWidget}");
-            analyticsService.LogEvent(IsDarkWidget ? "dark_widget_enabled" : "dark_widget_disabled");
+            analyticsService.LogEvent(IsDarkWidget ? AnalyticsEvents.DarkWidgetEnabled : AnalyticsEvents.DarkWidgetDisabled);
         }
 
         private void SetHasDarkValuesOnWidget()
@@ -596,7 +596,7 @@ namespace IxreTix.ViewModels
             settingsService.SetSetting(SettingsKey.HasDarkValuesOnWidgetKey, HasDarkValuesOnWidget);
             MessagingCenter.Send<object, bool>(this, NotificationsKey.HasDarkValuesOnWidget, HasDarkValuesOnWidget);
             Logger.Info($"HasDarkValuesOnWidget changed to {HasDarkValuesOnWidget}");
-            analyticsService.LogEvent(HasDarkValuesOnWidget ? "dark_widget_values_enabled" : "dark_widget_values_disabled");
+            analyticsService.LogEvent(HasDarkValuesOnWidget ? AnalyticsEvents.DarkWidgetValuesEnabled : AnalyticsEvents.DarkWidgetValuesDisabled);
         }
 
         private void SetSelectedAirQualityIndex()
@@ -626,9 +626,9 @@ namespace IxreTix.ViewModels
             // "StationData", which may be null when none was saved.
             notificationUtils.RegisterDevice(null, stationData);
             Logger.Info($"SelectedAirQualityIndex changed to {SelectedAirQualityIndex}");
-            analyticsService.LogEvent("changed_air_quality_index", new Dictionary<string, string>
+            analyticsService.LogEvent(AnalyticsEvents.ChangedAirQualityIndex, new Dictionary<string, string>
             {
-                { "value", AirQualityIndexToText(SelectedAirQualityIndex) }
+                { AnalyticsParameters.Value, AirQualityIndexToText(SelectedAirQualityIndex) }
             });
         }
 

@@ -793,7 +793,7 @@ namespace IxreTix.ViewModels
 				settingsService.SetSetting(SettingsKey.EnabledNotificationsKey, NotificationsEnabled);
 				MessagingCenter.Send<object, bool>(this, NotificationsKey.NotificationsUpdated, NotificationsEnabled);
 				analyticsService.LogEvent(
-					NotificationsEnabled ? "notifications_enabled" : "notifications_disabled");
+					NotificationsEnabled ? AnalyticsEvents.NotificationsEnabled : AnalyticsEvents.NotificationsDisabled);
 
 				Logger.Info($"Notification enabled = {NotificationsEnabled}");
 			}
@@ -820,7 +820,7 @@ namespace IxreTix.ViewModels
 		{
 			settingsService.SetSetting(SettingsKey.WidgetKey, WidgetEnabled);
 			MessagingCenter.Send<object, bool>(this, NotificationsKey.WidgetUpdated, WidgetEnabled);
-			analyticsService.LogEvent(WidgetEnabled ? "widget_enabled" : "widget_disabled");
+			analyticsService.LogEvent(WidgetEnabled ? AnalyticsEvents.WidgetEnabled : AnalyticsEvents.WidgetDisabled);
 			Logger.Info($"Widget enabled = {WidgetEnabled}");
 		}
 
@@ -891,7 +891,7 @@ namespace IxreTix.ViewModels
 
 			navigationService.NavigateAsync("AirQualityPage", parameters, useModalNavigation: true);
 
-			analyticsService.LogEvent("air_quality_opened");
+			analyticsService.LogEvent(AnalyticsEvents.AirQualityOpened);
 		}
 
 		private void OnNotificationSettings()
@@ -926,7 +926,7 @@ namespace IxreTix.ViewModels
 		private async void OnRefreshCommand()
 		{
 			await RefreshData(null, true);
-			analyticsService.LogEvent("refresh_tapped");
+			analyticsService.LogEvent(AnalyticsEvents.RefreshTapped);
 		}
 
 		private async void OnShowInfoPage()
@@ -944,9 +944,9 @@ namespace IxreTix.ViewModels
 		private void OnSetChart(string sensor)
 		{
 			RefreshChart(sensor);
-			analyticsService.LogEvent("changed_chart_sensor", new Dictionary<string, string>
+			analyticsService.LogEvent(AnalyticsEvents.ChangedChartSensor, new Dictionary<string, string>
 			{
-				["sensor"] = sensor
+				[AnalyticsParameters.Sensor] = sensor
 			});
 		}
 
@@ -978,7 +978,7 @@ namespace IxreTix.ViewModels
 				CanNavigateCmd = false;
 				var parameters = new NavigationParameters { { "stations", stations } };
 				await navigationService.NavigateAsync(nameof(Views.StationsMapPage), parameters, useModalNavigation: true);
-				analyticsService.LogEvent("see_smog_on_polish_map");
+				analyticsService.LogEvent(AnalyticsEvents.ClickedToSeeSmogOnPolishMap);
 			}
 		}
 
@@ -1023,7 +1023,7 @@ namespace IxreTix.ViewModels
 				await navigationService.NavigateAsync(nameof(Views.RankingPage), parameters,
 					useModalNavigation: true);
 
-				analyticsService.LogEvent("clicked_show_ranking");
+				analyticsService.LogEvent(AnalyticsEvents.ClickedShowRanking);
 			}
 		}
 
@@ -1033,7 +1033,7 @@ namespace IxreTix.ViewModels
 
 			var parameters = new NavigationParameters { { "fromMainScreen", true } };
 			navigationService.NavigateAsync("AirQualityNormsInfoPage", parameters, useModalNavigation: true);
-			analyticsService.LogEvent("norms_opened_main");
+			analyticsService.LogEvent(AnalyticsEvents.NormsOpenedFromMain);
 		}
 
 		private void SetAvailableSensors()

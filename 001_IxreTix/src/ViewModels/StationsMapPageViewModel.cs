@@ -136,7 +136,7 @@ namespace IxreTix.ViewModels
                 return;
             }
 
-            analyticsService.LogEvent("selected_station", new Dictionary<string, string> { { "value", SelectedStation?.Name } });
+            analyticsService.LogEvent(AnalyticsEvents.SelectedStation, new Dictionary<string, string> { { AnalyticsParameters.Value, SelectedStation?.Name } });
             Logger.Info("Selected station with id " + SelectedStation?.Id);
 
             var parameters = new NavigationParameters
@@ -147,7 +147,7 @@ namespace IxreTix.ViewModels
             // Cleared so the same station can be tapped again; this raises OnPropertyChanged once
             // more, and the null check above ends that nested call.
             SelectedStation = null;
-            analyticsService.LogEvent("selected_station_from_map");
+            analyticsService.LogEvent(AnalyticsEvents.SelectedStationFromMap);
             // Choosing a station by hand turns off GPS station detection, and the setting is both
             // saved and announced to listeners.
             settingsService.SetSetting(SettingsKey.GpsKey, false);

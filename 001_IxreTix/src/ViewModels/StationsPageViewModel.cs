@@ -170,7 +170,7 @@ namespace IxreTix.ViewModels
             };
 
             navigationService.NavigateAsync("StationsMapPage", parameters, useModalNavigation: true);
-            analyticsService.LogEvent("clicked_to_see_stations_on_map");
+            analyticsService.LogEvent(AnalyticsEvents.ClickedToSeeStationsOnMap);
         }
 
         public override async void OnNavigatingTo(NavigationParameters parameters)
@@ -307,7 +307,7 @@ namespace IxreTix.ViewModels
             if (!GpsStationDetection)
                 return;
 
-            analyticsService.LogEvent("set_gps_detection");
+            analyticsService.LogEvent(AnalyticsEvents.SetGpsDetection);
             progressService.ShowIndicator(Strings.Searching, true);
 
             // A null result means no nearest station was found; detection is then switched off
@@ -316,7 +316,7 @@ namespace IxreTix.ViewModels
 
             if (closestStation == null)
             {
-                analyticsService.LogEvent("gps_station_detection_error");
+                analyticsService.LogEvent(AnalyticsEvents.GpsStationDetectionError);
                 await Alerts.ShowWarning(Strings.CouldNotDetectClosestStations);
 
                 GpsStationDetection = false;
@@ -356,7 +356,7 @@ namespace IxreTix.ViewModels
 
         private void SelectStation()
         {
-            analyticsService.LogEvent("selected_station", new Dictionary<string, string> { { "value", SelectedStation?.Name } });
+            analyticsService.LogEvent(AnalyticsEvents.SelectedStation, new Dictionary<string, string> { { AnalyticsParameters.Value, SelectedStation?.Name } });
 
             Logger.Info("Selected station with id " + SelectedStation?.Id);
 

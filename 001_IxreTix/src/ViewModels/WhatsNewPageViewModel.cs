@@ -1,5 +1,6 @@
 using Prism.Navigation;
 using System;
+using ObtaRen.Utils;
 using Xamarin.Forms;
 
 namespace IxreTix.ViewModels
@@ -63,14 +64,14 @@ namespace IxreTix.ViewModels
             MessagingCenter.Send<Object>(this, NotificationsKey.BlackStatusBar);
 
             if (!clicked)
-                analyticsService.LogEvent("v4_skipped_whats_new");
+                analyticsService.LogEvent(AnalyticsEvents.SkipWhatsNew);
         }
 
         private void OnGoBack()
         {
             // Logged here because GoBack sets clicked, which stops OnNavigatedFrom from logging
             // the skip again.
-            analyticsService.LogEvent("v4_skipped_whats_new");
+            analyticsService.LogEvent(AnalyticsEvents.SkipWhatsNew);
             GoBack();
         }
 
@@ -84,19 +85,19 @@ namespace IxreTix.ViewModels
 
         private void OnThumbsUpCommand()
         {
-            analyticsService.LogEvent("v4_like_it");
+            analyticsService.LogEvent(AnalyticsEvents.LikeIt);
             GoBack();
         }
 
         private void OnThumbsDownCommand()
         {
-            analyticsService.LogEvent("v4_dont_like_it");
+            analyticsService.LogEvent(AnalyticsEvents.DontLikeIt);
             GoBack();
         }
 
         private void OnLoveItCommand()
         {
-            analyticsService.LogEvent("v4_love_it");
+            analyticsService.LogEvent(AnalyticsEvents.LoveIt);
             GoBack();
         }
     }

@@ -28,7 +28,7 @@ namespace IxreTix.Droid.CustomRenderers
             catch
             {
                 Logger.Error("Switch state restore fallback");
-                Logger.AnalyticsService?.LogEvent("switch_state_restore_failed");
+                Logger.AnalyticsService?.LogEvent(AnalyticsEvents.SwitchStateRestoreFailed);
                 Fallback();
             }
         }
@@ -42,7 +42,7 @@ namespace IxreTix.Droid.CustomRenderers
             }
             catch
             {
-                Logger.AnalyticsService?.LogEvent("switch_state_fallback_failed");
+                Logger.AnalyticsService?.LogEvent(AnalyticsEvents.SwitchStateRestoreFallbackFailed);
                 Fallback2();
             }
         }
@@ -57,7 +57,7 @@ namespace IxreTix.Droid.CustomRenderers
             }
             catch
             {
-                Logger.AnalyticsService?.LogEvent("switch_state_fallback2failed");
+                Logger.AnalyticsService?.LogEvent(AnalyticsEvents.SwitchStateRestoreFallback2Failed);
             }
         }
     }

@@ -149,7 +149,7 @@ namespace ObtaRen.Utils
                 }
 
                 settingsService.SetSetting(SettingsKey.NewVersionAlert, "yes");
-                Logger.AnalyticsService.LogEvent("v4_new_version_alert_displayed");
+                Logger.AnalyticsService.LogEvent(AnalyticsEvents.NewVersionAlertDisplayed);
                 Logger.Info("Displayed new version alert");
 
                 var navigation = (Application.Current as App)?.Navigation;
@@ -171,7 +171,7 @@ namespace ObtaRen.Utils
         {
             Logger.Info("Asking to rate the application");
             var rate = await Alerts.ShowAlert(Strings.Support, Strings.IHopeYouEnjoyThisApplication, Strings.Rate, Strings.RemindLater);
-            Logger.AnalyticsService.LogEvent("rate_displayed");
+            Logger.AnalyticsService.LogEvent(AnalyticsEvents.RateDisplayed);
 
             if (!rate)
             {
@@ -179,7 +179,7 @@ namespace ObtaRen.Utils
                 return;
             }
 
-            Logger.AnalyticsService.LogEvent("rate_clicked");
+            Logger.AnalyticsService.LogEvent(AnalyticsEvents.RateClicked);
             // The store service is looked up again through DependencyService rather than the
             // injected one; if it resolves to null, no review page opens.
             DependencyService.Get<IStoreService>()?.OpenReviewPage();
